@@ -1,0 +1,13 @@
+namespace SelsaRix.ConfigurationStore.Enums
+{
+    /// <summary>
+    /// Declaration order sets the values, Error being zero; reordering changes stored numbers.
+    /// </summary>
+    public enum EMessageBoxIcon
+    {
+        Error,
+        Question,
+        Exclamation,
+        Information
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelsaRix.GarmeTia.Models.BoMStructure
+{
+    /// <summary>
+    /// Uses the common layout unchanged.
+    /// </summary>
+    public class AltiumBoMStructure : CommonBoMStructure
+    {
+    }
+}

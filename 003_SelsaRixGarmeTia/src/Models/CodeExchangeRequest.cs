@@ -1,0 +1,19 @@
+using Newtonsoft.Json;
+
+namespace SelsaRix.GarmeTia.Models
+{
+    /// <summary>
+    /// Body for exchanging an authorization code. The verifier must match the one used in the
+    /// authorize request.
+    /// </summary>
+    public class CodeExchangeRequest
+    {
+        [JsonProperty("code")]
+        public string Code { get; set; }
+        [JsonProperty("redirect_uri")]
+        public string RedirectURI { get; set; }
+        [JsonProperty("code_verifier")]
+        public string CodeVerifier { get; set; }
+
+    }
+}
