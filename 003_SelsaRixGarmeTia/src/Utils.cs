@@ -287,7 +287,7 @@ namespace SelsaRix.GarmeTia
     {
       string suffix;
 
-      if (bomType == EBOMType.PartsList)
+      if (bomType == EBOMType.PartList)
       {
         suffix = "-Parts";
       }

@@ -79,13 +79,13 @@ namespace ZalroFen
                 // Assemblies may open either a BOM or a catalog and may create a new BOM named
                 // after the file; parts can only open a catalog. Any other entity type does
                 // nothing.
-                if (entity.Type == CADEntityType.ASSEMBLY)
+                if (entity.Type == CADEntityType.Assembly)
                 {
                     SelsaRixDocument selectedNode = dashboard.SelectBomOrCatalog(sourceIDs: new List<string> { sourceId }, tabName: "", caption: "Select BOM or Catalog to be opened:",
                         buttonText: "Ok", allowNewBom: true, defaultNewBomName: Path.GetFileName(entity.FilePath));
                     dashboard.NavigateToSelsaRix(selectedNode);
                 }
-                else if (entity.Type == CADEntityType.PART)
+                else if (entity.Type == CADEntityType.Part)
                 {
                     SelsaRixDocument selectedNode = dashboard.SelectCatalog(entityName, "", "", "Select Catalog to be opened:");
                     dashboard.NavigateToSelsaRix(selectedNode);
@@ -249,11 +249,11 @@ namespace ZalroFen
                 var entity = new ZalroFen.Models.NXEntityCADAdapter(session.Parts.Work);
                 SelsaRix.Updater.Updater updater = UpdaterProvider.GetUpdater(FormUtilities.GetDefaultParentWindowHandle().ToInt64(), entity, new ZalroFen.Models.NXSerializerContext(session) { Configuration = config }, configuration);
                 Updater bomUpdater = new ZalroFen.Updater(configuration, updater);
-                if (entity.Type == CADEntityType.ASSEMBLY)
+                if (entity.Type == CADEntityType.Assembly)
                 {
                     bomUpdater.UpdateModel(entity);
                 }
-                else if (entity.Type == CADEntityType.PART)
+                else if (entity.Type == CADEntityType.Part)
                 {
                     // The part path relies on GetUpdater returning a PartUIUpdater for parts;
                     // otherwise partUI is null.

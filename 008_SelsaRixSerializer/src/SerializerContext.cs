@@ -52,7 +52,7 @@ namespace SelsaRix.Serializer
         {
             // Parts BOMs get a "-Parts" suffix so their name differs from the assembly BOM of the
             // same document.
-            if (Configuration?.BOMtype == EBOMType.Parts)
+            if (Configuration?.BOMtype == EBOMType.PartList)
                 return $"{bomDocumentName}-Parts";
             else
                 return bomDocumentName;
@@ -183,9 +183,9 @@ namespace SelsaRix.Serializer
 
             // A BoM type sends BoM template properties and ends there. Any other type, including
             // null, falls through to the catalog template.
-            if (EBOMType.AssemblyBOM == type ||
-                EBOMType.DistinctPartListBOM == type ||
-                EBOMType.Parts == type)
+            if (EBOMType.MultiLevelBOM == type ||
+                EBOMType.SingleLevelBOM == type ||
+                EBOMType.PartList == type)
             {
                 if (template == null)
                 {

@@ -542,7 +542,7 @@ namespace GalroZo.Source_Code
 
             var cfgStore = new ConfigurationStore<ConfigurationModelAltium>();
             var cfg = (ConfigurationModel)cfgStore.GetConfiguration().Clone();
-            cfg.BOMtype = EBOMType.Catalog;
+            cfg.BOMtype = EBOMType.PartCatalog;
 
             uint mainWindowHandle = DataManager.GetMainWindowHandle();
             var assemblyContext = new AltiumSerializerContext();
@@ -628,7 +628,7 @@ namespace GalroZo.Source_Code
                 // The configuration is reloaded after the preview so edits made in its settings
                 // window take effect. The Catalog type has to be set again on the new clone.
                 cfg = (ConfigurationModel)cfgStore.GetConfiguration().Clone();
-                cfg.BOMtype = EBOMType.Catalog;
+                cfg.BOMtype = EBOMType.PartCatalog;
                 assemblyContext.Configuration = cfg;
 
                 importer.Configuration = cfg;

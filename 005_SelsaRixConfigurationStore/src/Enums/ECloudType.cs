@@ -60,7 +60,35 @@ namespace SelsaRix.ConfigurationStore.Enums
         [Display(DisplayName = "In the Custom Properties: Part Number")]
         PartNumberCustomProperty = 2,
         [Display(DisplayName = "In the Configuration specific Properties: Part Number")]
-        PartNumberConfigProperty = 3
+        PartNumberConfigProperty = 3,
+        [Display(DisplayName = "Bill of Materials")]
+        Bom = 4,
+        [Display(DisplayName = "Database")]
+        Database = 5,
+        [Display(DisplayName = "Part attributes")]
+        PART = 6,
+        [Display(DisplayName = "Document")]
+        Document = 7,
+        [Display(DisplayName = "Item")]
+        Item = 8,
+        [Display(DisplayName = "Model")]
+        Model = 9,
+        [Display(DisplayName = "Other")]
+        Other = 10,
+        [Display(DisplayName = "Item Part Number")]
+        ItemPartNumber = 11,
+        [Display(DisplayName = "Configuration Part Number")]
+        ConfigurationPartNumber = 12,
+        [Display(DisplayName = "BOM view")]
+        BOMView = 13,
+        [Display(DisplayName = "Automatic")]
+        Automatic = 14,
+        [Display(DisplayName = "Name")]
+        To_Name = 15,
+        [Display(DisplayName = "Description")]
+        To_Description = 16,
+        [Display(DisplayName = "Custom property")]
+        To_Custom = 17
     }
 
     /// <summary>

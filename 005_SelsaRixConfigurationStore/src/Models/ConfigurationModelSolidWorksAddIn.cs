@@ -1,4 +1,3 @@
-using SelsaRix.ConfigurationStore.Booleans;
 using System.Xml.Serialization;
 
 namespace SelsaRix.ConfigurationStore.Models

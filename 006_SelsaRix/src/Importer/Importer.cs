@@ -567,7 +567,7 @@ namespace SelsaRix.Importer
                               catalogDocument?.SelectMany(i => i.items)?.ToList();
          var catalogsDictionary = new Dictionary<string, BoMStructure>();
 
-        if (bom != null || _configuration.BOMtype == EBOMType.PartCatalogType)
+        if (bom != null || _configuration.BOMtype == EBOMType.PartCatalog)
         {
             //create the list to exclude items that exist in multiple catalogs
             var catalogExcludeList = new List<BoMDocumentItem>();
@@ -1032,7 +1032,7 @@ namespace SelsaRix.Importer
       protected bool CheckCloudSettings()
       {
          //check that SelsaRix project is exist in A360 storage option
-         if (Configuration.CloudType == ECloudType.Autodesk360)
+         if (Configuration.CloudType == ECloudType.A360)
          {
             dynamic account = GarmeTia.Utils.DeserializeJSON<object>(GarmeTia.Utils.Base64Decode(Configuration.CloudConfiguration));
             var authToken = (string)account.access_token;
@@ -1055,7 +1055,7 @@ namespace SelsaRix.Importer
                 return;
             }
 
-            foreach (var item in documentList.Where(d => d.type == CADEntityType.assembly.ToString()
+            foreach (var item in documentList.Where(d => d.type == CADEntityType.Assembly.ToString()
                                                       && (d.items == null || d.items.Count == 0)))
             {
               ThrowIfCancellationRequested();
@@ -1082,7 +1082,7 @@ namespace SelsaRix.Importer
             try
             {
                 List<SelsaRixDocument> importedDocuments;
-                if (bomType == EBOMType.PartCatalogType || bomType == EBOMType.DevicesType)
+                if (bomType == EBOMType.PartCatalog || bomType == EBOMType.DevicesType)
                 {
                     importedDocuments = _api.ImportPartCatalog(json, query);
                     Log.Debug("ValvoNor. ImportBOM(). PartCatalog import Finished. JSON was sent");
@@ -1164,7 +1164,7 @@ namespace SelsaRix.Importer
             return true;
          }
 
-         if (_configuration.CloudType == ECloudType.BasicCloud)
+         if (_configuration.CloudType == ECloudType.Undefined)
          {
             return false;
          }
@@ -1179,9 +1179,9 @@ namespace SelsaRix.Importer
             case CADReferenceDataType.DesignURL:
                return false;
             case CADReferenceDataType.FlattenedVector:
-               return EPDFGenerationType.DataDefined == _configuration.CloudPDFType;
+               return EPDFGenerationType.Pdf2D == _configuration.CloudPDFType;
             case CADReferenceDataType.FullView:
-               return EPDFGenerationType.Full == _configuration.CloudPDFType;
+               return EPDFGenerationType.Pdf3D == _configuration.CloudPDFType;
             case CADReferenceDataType.NativeCAD:
                return _configuration.CloudSendCadFiles;
             case CADReferenceDataType.DrawingFile:
@@ -1426,7 +1426,7 @@ namespace SelsaRix.Importer
          }
 
          OnBOMSerialized?.Invoke(catalogJson);
-         importedCatalogs = ImportBOM(catalogJson, EBOMType.PartCatalogType);
+         importedCatalogs = ImportBOM(catalogJson, EBOMType.PartCatalog);
          if (importedCatalogs == null)
          {
             Log.Warn("Importer.SendCatalog(). Failed to import part catalog. json:'{0}'", catalogJson);
@@ -1577,7 +1577,7 @@ namespace SelsaRix.Importer
                thumbnailFilesRequest = GetRequiredRefFiles(thumbnailReferences, ReportFileUploadingProgress).ToArray();
             }
             UploadFile[] uploadFilesRequest2 = null;
-            if (_configuration.CloudType != ECloudType.BasicCloud && 
+            if (_configuration.CloudType != ECloudType.Undefined && 
                                             _configuration.CloudSettingsEnabled)
             {
                var uploadFilesReferences = bomReferences.Where(br => br.CADReference.Type != CADReferenceDataType.Image);
@@ -1749,7 +1749,7 @@ namespace SelsaRix.Importer
                thumbnailFilesRequest = GetRequiredRefFiles(thumbnailReferences).ToArray();
             }
             UploadFile[] uploadFilesRequest2 = null;
-            if (_configuration.CloudType != ECloudType.BasicCloud && 
+            if (_configuration.CloudType != ECloudType.Undefined && 
                                             _configuration.CloudSettingsEnabled)
             {
                var uploadFilesReferences = bomReferences.Where(br => br.CADReference.Type != CADReferenceDataType.Image);

@@ -126,7 +126,7 @@ namespace SelsaRix.Importer
             }
 
             _configuration.SelsaRixCatalog = catalogData;
-            return GeneratePartNumbers(entities, catalogData.Value, catalogData.Name, PartNumberStorage.ConfigurationTab, false, false);
+            return GeneratePartNumbers(entities, catalogData.Value, catalogData.Name, PartNumberStorage.PartNumberConfigProperty, false, false);
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace SelsaRix.Importer
         /// the generation result, where a null result counts as false, together with any error text
         /// gathered in the worker.
         /// </summary>
-        public Tuple<bool,string> GeneratePartNumberSimplified(ICADEntity root, bool advancedModeContext = false, PartNumberStorage storage = PartNumberStorage.ConfigurationTab, PartNumberPattern pnFormat = null)
+        public Tuple<bool,string> GeneratePartNumberSimplified(ICADEntity root, bool advancedModeContext = false, PartNumberStorage storage = PartNumberStorage.PartNumberConfigProperty, PartNumberPattern pnFormat = null)
         {
             var entities = Helpers.Utils.GetFlatHierarchy(root);
             // Duplicates are removed with the configurable comparer before files are checked, so
@@ -1051,9 +1051,9 @@ namespace SelsaRix.Importer
 
             var pnStorageDisplayName = storage.GetDisplayName();
             
-            if (storage == PartNumberStorage.PropertyTab)
+            if (storage == PartNumberStorage.PartNumberCustomProperty)
                 pnStorageDisplayName = PART_NUMBER + " property";
-            if (storage == PartNumberStorage.ConfigurationTab)
+            if (storage == PartNumberStorage.PartNumberConfigProperty)
                 pnStorageDisplayName = PART_NUMBER + " configuration property";
 
             var type = root.Type.ToString().ToLower();
@@ -1083,7 +1083,7 @@ namespace SelsaRix.Importer
 
             switch (pnStorage)
             {
-                case PartNumberStorage.BillOfMaterial:
+                case PartNumberStorage.PartNumberUserSpecified:
                     if (cPartNumberExist || cConfigPartNumberExist)
                     {
                         var tab = cConfigPartNumberExist ? "configuration properties" : "custom properties";
@@ -1095,7 +1095,7 @@ namespace SelsaRix.Importer
                         return UI.UIHelper.ShowYesNoDialog(ParentWindow, string.Format(Resources.msg_PartNumberExists, productName, displayName, partNumberBoMProp));
                     }
                     break;
-                case PartNumberStorage.PropertyTab:
+                case PartNumberStorage.PartNumberCustomProperty:
                     if (cConfigPartNumberExist)
                     {
                         return UI.UIHelper.ShowYesNoDialog(ParentWindow, string.Format(Resources.msg_PartNumberHigherPrecedence, displayName, "configuration properties"));
@@ -1111,7 +1111,7 @@ namespace SelsaRix.Importer
                         return UI.UIHelper.ShowYesNoDialog(ParentWindow, string.Format(Resources.msg_PartNumberExists, productName, displayName, partNumberCProp));
                     }
                     break;
-                case PartNumberStorage.ConfigurationTab:
+                case PartNumberStorage.PartNumberConfigProperty:
                     if (cPartNumberExist || partNumberBoMPropExist)
                     {
                         var tab = cPartNumberExist ? "custom properties" : "bill of material options";
@@ -1142,7 +1142,7 @@ namespace SelsaRix.Importer
 
             switch (pnStorage)
             {
-                case PartNumberStorage.BillOfMaterial:
+                case PartNumberStorage.PartNumberUserSpecified:
                     if (cPartNumberExist || cConfigPartNumberExist)
                     {
                         var tab = cConfigPartNumberExist ? "configuration properties" : "custom properties";
@@ -1154,7 +1154,7 @@ namespace SelsaRix.Importer
                         return string.Format(Resources.msg_note_PartNumberExists, productName, displayName, partNumberBoMProp);
                     }
                     break;
-                case PartNumberStorage.PropertyTab:
+                case PartNumberStorage.PartNumberCustomProperty:
                     if (cConfigPartNumberExist)
                     {
                         return string.Format(Resources.msg_note_PartNumberHigherPrecedence, displayName, "configuration properties");
@@ -1170,7 +1170,7 @@ namespace SelsaRix.Importer
                         return string.Format(Resources.msg_note_PartNumberExists, productName, displayName, partNumberCProp);
                     }
                     break;
-                case PartNumberStorage.ConfigurationTab:
+                case PartNumberStorage.PartNumberConfigProperty:
                     if (cPartNumberExist || partNumberBoMPropExist)
                     {
                         var tab = cPartNumberExist ? "custom properties" : "bill of material options";
@@ -1189,11 +1189,11 @@ namespace SelsaRix.Importer
         {
             var storageName = storage;
             var pnStorage = StringToStorage(storage);
-            if (pnStorage == PartNumberStorage.PropertyTab)
+            if (pnStorage == PartNumberStorage.PartNumberCustomProperty)
             {
                 storageName = partNumberPropertyName + " property";
             }
-            else if (pnStorage == PartNumberStorage.ConfigurationTab)
+            else if (pnStorage == PartNumberStorage.PartNumberConfigProperty)
             {
                 storageName = partNumberPropertyName + " configuration property";
             }
@@ -1349,17 +1349,17 @@ namespace SelsaRix.Importer
         private PartNumberStorage StringToStorage(string storageName)
         {
             var pnStorage = default(PartNumberStorage);
-            if (storageName.Equals(PartNumberStorage.BillOfMaterial.GetDisplayName()))
+            if (storageName.Equals(PartNumberStorage.PartNumberUserSpecified.GetDisplayName()))
             {
-                pnStorage = PartNumberStorage.BillOfMaterial;
+                pnStorage = PartNumberStorage.PartNumberUserSpecified;
             }
-            else if (storageName.Equals(PartNumberStorage.PropertyTab.GetDisplayName()))
+            else if (storageName.Equals(PartNumberStorage.PartNumberCustomProperty.GetDisplayName()))
             {
-                pnStorage = PartNumberStorage.PropertyTab;
+                pnStorage = PartNumberStorage.PartNumberCustomProperty;
             }
-            else if (storageName.Equals(PartNumberStorage.ConfigurationTab.GetDisplayName()))
+            else if (storageName.Equals(PartNumberStorage.PartNumberConfigProperty.GetDisplayName()))
             {
-                pnStorage = PartNumberStorage.ConfigurationTab;
+                pnStorage = PartNumberStorage.PartNumberConfigProperty;
             }
             return pnStorage;
         }

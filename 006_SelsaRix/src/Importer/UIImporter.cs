@@ -274,7 +274,7 @@ namespace SelsaRix.Importer
         /// </summary>
         private string GetHeaderText()
         {
-            if (Configuration.BOMtype == EBOMType.Catalog)
+            if (Configuration.BOMtype == EBOMType.PartCatalog)
                 return "Creating Catalog in SelsaRix";
             if (Configuration.BOMtype == EBOMType.SingleItem)
                 return "Sending Item to SelsaRix";

@@ -52,7 +52,7 @@ namespace ZalroFen.Models
 
                 preview.Add("Send CAD files", model.CloudSendCadFiles);
                 // Any PDF generation type other than CadDisabled is shown as True.
-                preview.Add("Send CAD files as PDF", model.CloudPDFType == EPDFGenerationType.CadDisabled? "False":"True");
+                preview.Add("Send CAD files as PDF", model.CloudPDFType == EPDFGenerationType.None? "False":"True");
                 preview.Add("Send Drawings as PDF", model.CloudSendDrawingFiles);
 
                 preview.Add("Send Parts as STL", model.CloudSendStlPartFiles);

@@ -72,7 +72,7 @@ namespace SelsaRix.UI.Controls
             cbBomType.SelectedValueChanged += onSelectedBOMTypeChanged;
 
             cbSendThumbnails.CheckedChanged += onCheckedChanged;
-            var showControl = GetControlVisibility(ConfigurationControls.SendThumbnails);
+            var showControl = GetControlVisibility(ConfigurationControls.SendImages);
             cbSendThumbnails.Visible = showControl;
             // The box reads "Do Not Send Images", so its Checked state is the inverse of
             // SendThumbnails.

@@ -153,7 +153,7 @@ namespace SelsaRix.UI.Forms
 
         private void SetControlsVisibility()
         {
-            bool isGetPNForAssyStructureControlVisible = GetControlVisibility(ConfigurationControls.PART_NUMBER_GENERATION_ASSEMBLY_STRUCTURE);
+            bool isGetPNForAssyStructureControlVisible = GetControlVisibility(ConfigurationControls.GeneratePartNumberForAssyStructure);
             chbGetPNForAssyStructure.Visible = isGetPNForAssyStructureControlVisible;
             if (!isGetPNForAssyStructureControlVisible)
             {
@@ -162,10 +162,10 @@ namespace SelsaRix.UI.Forms
                 chbGetPNForAssyStructure.Checked = true;
             }
 
-            bool isRecurseIntoAllSubAssembliesControlVisible = GetControlVisibility(ConfigurationControls.PART_NUMBER_GENERATION_RECURSE_ASSEMBLIES);
+            bool isRecurseIntoAllSubAssembliesControlVisible = GetControlVisibility(ConfigurationControls.RecurseIntoAllSubAssemblies);
             chbRecurseIntoAllSubAssemblies.Visible = isRecurseIntoAllSubAssembliesControlVisible;
 
-            bool isCreateNewPartNumbersControlVisible = GetControlVisibility(ConfigurationControls.PART_NUMBER_GENERATION_CREATE_NEW_ITEMS);
+            bool isCreateNewPartNumbersControlVisible = GetControlVisibility(ConfigurationControls.CreateNewPartNumbers);
             chbCreateNewItems.Visible = isCreateNewPartNumbersControlVisible;
 
             // Altium configurations hide the storage choice, but the combo box value is still

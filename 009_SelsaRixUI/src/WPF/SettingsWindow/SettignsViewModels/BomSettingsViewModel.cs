@@ -83,7 +83,7 @@ namespace SelsaRix.UI.WPF.SettingsWindow.SettignsViewModels
             {
                 // Try to find the specific setting for BOM Type.
                 // Otherwise leave it enabled (e.g. for Inventor and the other Add-ins, we leave it returning true
-                BOMTypeEnabled = UIHelper.GetControlVisibility(vm.Configuration, ConfigurationControls.BOMType);
+                BOMTypeEnabled = UIHelper.GetControlVisibility(vm.Configuration, ConfigurationControls.BOMtype);
             }
             catch
             {

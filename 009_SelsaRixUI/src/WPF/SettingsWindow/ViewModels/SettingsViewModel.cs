@@ -61,7 +61,7 @@ namespace SelsaRix.UI.WPF.SettingsWindow.ViewModels
         /// The File Manager options show only when beta mode is on, the license allows them and the
         /// configuration marks the control as visible.
         /// </summary>
-        public bool ShouldDisplayWMOptions => EnableBetaMode && WMEnableSettings && UIHelper.GetControlVisibility(vm.Configuration, ConfigurationControls.ControlWorkspaceManagerOptions);
+        public bool ShouldDisplayWMOptions => EnableBetaMode && WMEnableSettings && UIHelper.GetControlVisibility(vm.Configuration, ConfigurationControls.WorkspaceManagerOptions);
 
         public bool ShouldDisplaySwitchAppViewControls { get; set; }
 

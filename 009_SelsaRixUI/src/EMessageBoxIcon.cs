@@ -1,4 +1,4 @@
-namespace SelsaRix.ConfigurationStore.Enums
+namespace SelsaRix.UI
 {
     /// <summary>
     /// Declaration order sets the values, Error being zero; reordering changes stored numbers.
@@ -8,6 +8,7 @@ namespace SelsaRix.ConfigurationStore.Enums
         Error,
         Question,
         Exclamation,
-        Information
+        Information,
+        Warning
     }
 }
