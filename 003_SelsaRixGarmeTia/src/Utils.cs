@@ -349,7 +349,7 @@ namespace SelsaRix.GarmeTia
       return lstRet;
     }
 
-    public static string GetAppUrlByApiUrl(string apiUrl)
+    public static string GetAppUrlByApiUrl(this string apiUrl)
     {
       if (string.IsNullOrEmpty(apiUrl))
         return string.Empty;

@@ -57,6 +57,6 @@ namespace SelsaRix.GarmeTia.Models.BomViewConfig
     /// </summary>
     public class UserData
     {
-        public SelsaRixSettings SelsaRixSettings { get; set; }
+        public SelsaRixSettings.SelsaRixSettings SelsaRixSettings { get; set; }
     }
 }
