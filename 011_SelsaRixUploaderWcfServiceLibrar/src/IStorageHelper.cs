@@ -22,12 +22,12 @@ namespace SelsaRix.UploaderWcfServiceLibrary
     {
       // Empty and ForgeOss only need the service login, so they return before the storage token is
       // read; a missing token is fine for them.
-      if (EStorageType.Empty == storageType)
+      if (EStorageType.SelsaRix == storageType)
       {
         return new SelsaRixThumbnail(configuration.SelsaRixLogin, configuration.SelsaRixPassword, configuration.SelsaRixUrl);
       }
 
-      if (EStorageType.ForgeOss == storageType)
+      if (EStorageType.ForgeSelsaRix == storageType)
       {
         return new ForgeOssStorage(configuration.SelsaRixLogin, configuration.SelsaRixPassword, configuration.SelsaRixUrl, documentId);
       }
@@ -50,11 +50,11 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         case EStorageType.Dropbox:
           storage = new DropboxStorage(config);
           break;
-        case EStorageType.OnShape:
-        case EStorageType.OnShapeDocVersion:
+        case EStorageType.Onshape:
+        case EStorageType.OnshapeDemoC:
           storage = new OnshapeStorage(config);
           break;
-        case EStorageType.SelsaRixBucket:
+        case EStorageType.SelsaRixStorage:
           storage = new SelsaRixStorage(configuration.SelsaRixLogin, configuration.SelsaRixPassword, configuration.SelsaRixUrl);
           break;
         // Any other type is found by reflection: the first concrete IStorage in a loaded assembly
@@ -64,7 +64,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
           Type[] ctorParams = { config.GetType() };
           var iStorageType = typeof(IStorage);
           storage = AppDomain.CurrentDomain.GetAssemblies()
-            .SelectMany(s => s.GetTypes())
+            .SelectMany(s => { try { return s.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
             .Where(type => !type.IsAbstract)
             .Where(type => iStorageType.IsAssignableFrom(type))
             .Where(type => null != type.GetConstructor(ctorParams))
@@ -84,7 +84,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
     /// Only ForgeOss storage needs item versions, and only for files that have no StorageId yet;
     /// other storages are left unchanged.
     /// </summary>
-    public static void SetFiles(IStorage storage, IEnumerable<Db.UploadFile> fileList)
+    public static void SetFiles(this IStorage storage, IEnumerable<Db.UploadFile> fileList)
     {
       if (storage is ForgeOssStorage forgeOssStorage)
       {

@@ -35,9 +35,9 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         public static bool IsActive => _active;
         public static IEnumerable<UploadContext> UploadQueue => _uploadQueue;
 
-        public static event Action<UploadFile> OnFileProcessed;
+        public static event Action<Db.UploadFile> OnFileProcessed;
 
-        public static event Action<string, IEnumerable<UploadFile>> OnQueueProcessed;
+        public static event Action<string, IEnumerable<Db.UploadFile>> OnQueueProcessed;
 
         public static void StopUploadingProcess()
         {
@@ -79,7 +79,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
             });
         }
 
-        public static bool AddFilesToQueue(IEnumerable<UploadFile> files)
+        public static bool AddFilesToQueue(IEnumerable<Db.UploadFile> files)
         {
             // Queue key is storage plus request id, e.g. storage "Link" and request "42" give
             // "Link_42"; files for an existing key join that context instead of creating a new
@@ -201,7 +201,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
             Log.Info($"ServiceWorker.UploadFiles(). File processing finished. _uploadQueue size:'{_uploadQueue.Count}'.");
         }
 
-        private static void Queue_OnQueueProcessed(string requestId, IEnumerable<UploadFile> files)
+        private static void Queue_OnQueueProcessed(string requestId, IEnumerable<Db.UploadFile> files)
         {
             // Only files that reached Shared status carry a link worth recording; other statuses
             // are passed on to listeners unchanged.
@@ -213,12 +213,12 @@ namespace SelsaRix.UploaderWcfServiceLibrary
             OnQueueProcessed?.Invoke(requestId, files);
         }
 
-        private static void Queue_OnFileProcessed(UploadFile file)
+        private static void Queue_OnFileProcessed(Db.UploadFile file)
         {
             OnFileProcessed?.Invoke(file);
         }
 
-        private static void Queue_OnFileStateChanged(UploadFile file, EUploadStatus status)
+        private static void Queue_OnFileStateChanged(Db.UploadFile file, EUploadStatus status)
         {
         }
 
@@ -227,7 +227,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         /// "CAD" otherwise; e.g. a Link CAD file gives "3D View", a PDF in other storage gives "PDF
         /// File in" plus the storage name.
         /// </summary>
-        private static string GetSelsaRixReferenceName(UploadFile file)
+        private static string GetSelsaRixReferenceName(Db.UploadFile file)
         {
             var fileTypeFromContext = string.IsNullOrEmpty(file.FileType) ? null : file.FileType;
             var fileType = fileTypeFromContext;
@@ -241,7 +241,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                     fileType = "CAD";
             }
 
-            if (EStorageType.Link == file.Storage)
+            if (EStorageType.ForgeSelsaRix == file.Storage)
             {
                 return (fileType == "CAD") ? "3D View" : (fileType + " File");
             }
@@ -254,7 +254,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
             return $"{fileType} File in {file.Storage}";
         }
 
-        private static List<(UploadFileRefsStructure, string)> GetRefStructure(List<UploadFile> files, int chunkSize)
+        private static List<(UploadFileRefsStructure, string)> GetRefStructure(List<Db.UploadFile> files, int chunkSize)
         {
             // Files whose source id appears in a project mapping are grouped under that project id
             // instead of their own document id; a later row with the same source id wins.
@@ -357,7 +357,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
             return result;
         }
 
-        private static void SetSelsaRixReferences(List<UploadFile> files)
+        private static void SetSelsaRixReferences(List<Db.UploadFile> files)
         {
             if (files.Count == 0) return;
             try
@@ -413,7 +413,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                             Log.Info("ServiceWorker.SetSelsaRixReferences() File reference updated. storage:'{0}'. state:'{1}'. path:'{2}'", refFile.Storage, refFile.Status, refFile.FilePath);
                             // A false result from the retried call marks the chunk's files
                             // RefError without throwing; only exceptions reach the catch below.
-                            refFile.Status = result ? EUploadStatus.RefResolved : EUploadStatus.RefError;
+                            refFile.Status = result ? EUploadStatus.RefUpdated : EUploadStatus.RefError;
                         });
                     }
                     catch (Exception ex)

@@ -17,8 +17,8 @@ namespace SelsaRix.UploaderWcfServiceLibrary
     public class UploadContext : IDisposable
     {
         private string _id;
-        private List<UploadFile> _processedFiles;
-        private Queue<UploadFile> _queue;
+        private List<Db.UploadFile> _processedFiles;
+        private Queue<Db.UploadFile> _queue;
         private IStorage _storage;
 
         public bool IsActive { get; private set; }
@@ -26,17 +26,17 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         /// <summary>
         /// Fires when file's state changed
         /// </summary>
-        public event Action<UploadFile, EUploadStatus> OnStateChanged;
+        public event Action<Db.UploadFile, EUploadStatus> OnStateChanged;
 
         /// <summary>
         /// Fires when file uploaded/shared into storage (not yet referenced)
         /// </summary>
-        public event Action<UploadFile> OnFileProcessed;
+        public event Action<Db.UploadFile> OnFileProcessed;
 
         /// <summary>
         /// firesm when all files from request were uploaded and referenced
         /// </summary>
-        public event Action<string, List<UploadFile>> OnRequestProcessed;
+        public event Action<string, List<Db.UploadFile>> OnRequestProcessed;
 
         public string Id
         {
@@ -62,8 +62,8 @@ namespace SelsaRix.UploaderWcfServiceLibrary
 
         public UploadContext(IStorage storage, string id)
         {
-            _queue = new Queue<UploadFile>();
-            _processedFiles = new List<UploadFile>();
+            _queue = new Queue<Db.UploadFile>();
+            _processedFiles = new List<Db.UploadFile>();
             _storage = storage;
             _id = id;
 
@@ -91,7 +91,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         /// </summary>
         /// <param name="file"></param>
         /// <returns></returns>
-        public int AddFile(UploadFile file)
+        public int AddFile(Db.UploadFile file)
         {
             lock (_queue)
             {
@@ -106,7 +106,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         /// </summary>
         /// <param name="files"></param>
         /// <returns></returns>
-        public int AddRange(IEnumerable<UploadFile> files)
+        public int AddRange(IEnumerable<Db.UploadFile> files)
         {
             lock (_queue)
             {
@@ -127,7 +127,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         /// </summary>
         /// <param name="file"></param>
         /// <param name="state"></param>
-        private void ChangeState(UploadFile file, EUploadStatus state)
+        private void ChangeState(Db.UploadFile file, EUploadStatus state)
         {
             Log.Debug("UploadContext.ChangeState(). id:'{0}'. filePath:'{1}'. state:'{2}'", _id, file.FilePath, state);
             file.Status = state;
@@ -152,7 +152,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         ///  Notify about it
         /// </summary>
         /// <param name="file"></param>
-        private void MarkAsProcessed(UploadFile file)
+        private void MarkAsProcessed(Db.UploadFile file)
         {
             lock (_processedFiles)
             {
@@ -280,7 +280,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                     break;
                 }
 
-                UploadFile file;
+                Db.UploadFile file;
                 lock (_queue)
                 {
                     if (_queue.Count == 0)
@@ -293,12 +293,12 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                 }
                 Log.Info(string.Format("UploadContext.StartProcessing(). Peek file. id:'{0}'. count:'{1}' '{2}'", _id, Size, file.FilePath));
 
-                if (file.Status == EUploadStatus.Waitig)
+                if (file.Status == EUploadStatus.New)
                 {
                     ProcessFile(file);
                     Log.Info(string.Format("UploadContext.StartProcessing(). ProcessFile file. id:'{0}'. count:'{1}' '{2}' status:'{3}'", _id, Size, file.FilePath, file.Status));
                 }
-                else if (file.Status == EUploadStatus.InProgress && file.Storage == EStorageType.LocalStorage && !System.IO.File.Exists(file.FilePath) && file.IsProcessed)
+                else if (file.Status == EUploadStatus.InProgress && file.Storage == EStorageType.ForgeSelsaRix && !System.IO.File.Exists(file.FilePath) && file.IsProcessed)
                 {
                     // in case of local storage there is no need to upload a file, however we need to receive a link to share 
                     ChangeState(file, EUploadStatus.Uploaded);
@@ -328,7 +328,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
         /// Upload file to the storage
         /// </summary>
         /// <param name="file"></param>
-        private void ProcessFile(UploadFile file)
+        private void ProcessFile(Db.UploadFile file)
         {
 
             if (file == null)

@@ -20,7 +20,7 @@ namespace SelsaRix.UploaderStorage.A360
     /// </summary>
     public class A360Api : BaseApi
     {
-        private const string BASE_URL = "https://developer.api.autodesk.com";
+        private static readonly string BASE_URL = StorageUrl.Of("https://developer.api.autodesk.com");
 
         private const string HUBS_ENDPOINT = "/project/v1/hubs";
         private const string PROJECTS_ENDPOINT = "/project/v1/hubs/{hubId}/projects";
@@ -154,7 +154,7 @@ namespace SelsaRix.UploaderStorage.A360
             RestRequest request = InitRequest(builder.ToString(), Method.POST);
             // With a request body parameter, RestSharp uses the parameter name as the content
             // type, so this sets the JSON:API media type.
-            request.AddParameter(new Parameter
+            request.AddParameter(new Parameter(null, null, ParameterType.RequestBody)
             {
                 Type = ParameterType.RequestBody,
                 Value = content,
@@ -202,7 +202,7 @@ namespace SelsaRix.UploaderStorage.A360
             }); ;
 
             RestRequest request = InitRequest(builder.ToString(), Method.POST);
-            request.AddParameter(new Parameter
+            request.AddParameter(new Parameter(null, null, ParameterType.RequestBody)
             {
                 Type = ParameterType.RequestBody,
                 Value = content,
@@ -324,7 +324,7 @@ namespace SelsaRix.UploaderStorage.A360
             });
 
             RestRequest request = InitRequest(builder.ToString(), Method.POST);
-            request.AddParameter(new Parameter
+            request.AddParameter(new Parameter(null, null, ParameterType.RequestBody)
             {
                 Type = ParameterType.RequestBody,
                 Value = content,
@@ -384,7 +384,7 @@ namespace SelsaRix.UploaderStorage.A360
             });
 
             RestRequest request = InitRequest(builder.ToString(), Method.POST);
-            request.AddParameter(new Parameter
+            request.AddParameter(new Parameter(null, null, ParameterType.RequestBody)
             {
                 Type = ParameterType.RequestBody,
                 Value = content,

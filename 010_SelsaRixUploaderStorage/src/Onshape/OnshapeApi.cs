@@ -4,13 +4,12 @@ namespace SelsaRix.UploaderStorage.Onshape
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using SelsaRix.InternalLogger;
-    using SelsaRix.UploaderStorage.Models;
-    using SelsaRix.UploaderStorage.Onshape.Models;
-    using SelsaRix.UploaderStorage.Onshape.Models.Document;
-    using SelsaRix.UploaderStorage.Onshape.Models.Element;
-    using SelsaRix.UploaderStorage.Onshape.Models.User;
-    using SelsaRix.UploaderStorage.Onshape.WebClient;
+    using global::SelsaRix.InternalLogger;
+    using global::SelsaRix.UploaderStorage.Models;
+    using global::SelsaRix.UploaderStorage.Onshape.Models;
+    using global::SelsaRix.UploaderStorage.Onshape.Models.Document;
+    using global::SelsaRix.UploaderStorage.Onshape.Models.Element;
+    using global::SelsaRix.UploaderStorage.Onshape.Models.User;
 
     public class OnshapeApi : BaseApi
     {

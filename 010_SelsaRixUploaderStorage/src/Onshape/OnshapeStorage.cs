@@ -21,8 +21,8 @@ namespace SelsaRix.UploaderStorage.Onshape
     {
         #region constants and properties
 
-        private const string CAD_BASE_URL = "https://cad.onshape.com";
-        private const string DEMOC_BASE_URL = "https://demo-c.dev.onshape.com";
+        private static readonly string CAD_BASE_URL = StorageUrl.Of("https://cad.onshape.com");
+        private static readonly string DEMOC_BASE_URL = StorageUrl.Of("https://demo-c.dev.onshape.com");
 
         /// <summary>
         /// This cache is static, so it is shared by every instance and outlives a single storage

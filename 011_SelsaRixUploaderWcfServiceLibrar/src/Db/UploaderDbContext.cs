@@ -33,6 +33,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Db
             // plain "System.Data.SQLite" name, the invariant name carried by the SQLite
             // connections created here.
             SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
+            SetProviderFactoryResolver(new SQLiteProviderFactoryResolver());
         }
     }
 }

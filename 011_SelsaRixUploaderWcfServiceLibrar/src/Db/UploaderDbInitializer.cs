@@ -59,7 +59,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Db
             {
                 // The Name column is the primary key, so a second insert of "version" would fail.
                 // The CREATE result is the only guard against inserting it twice.
-                db.ExecuteSqlCommand($"INSERT INTO `__Settings` (`Name`, `Value`) VALUES (@p0, @p1)", SETTING_VERSION, DB_VERSION);
+                db.ExecuteSqlCommand($"INSERT OR IGNORE INTO `__Settings` (`Name`, `Value`) VALUES (@p0, @p1)", SETTING_VERSION, DB_VERSION);
                 Log.Info($"UploaderInitializer.CreateTables. __Settings table has been created. Schema version set to {DB_VERSION}");
             }
            

@@ -3,6 +3,7 @@ using SelsaRix.UploaderWcfServiceLibrary.Db;
 
 namespace SelsaRix.UploaderWcfServiceLibrary.Models
 {
+    using UploadFile = SelsaRix.UploaderWcfServiceLibrary.Db.UploadFile;
     /// <summary>
     /// Exposes a database UploadFile as IStorageFile; writes to the storage properties change the
     /// wrapped entity directly.

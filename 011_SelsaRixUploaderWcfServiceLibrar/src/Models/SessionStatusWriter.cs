@@ -9,6 +9,7 @@ using SelsaRix.UploaderWcfServiceLibrary.Db;
 
 namespace SelsaRix.UploaderWcfServiceLibrary.Models
 {
+    using UploadFile = SelsaRix.UploaderWcfServiceLibrary.Db.UploadFile;
     /// <summary>
     /// Maintains an in-memory SessionStatusModel and flushes it to disk atomically on every state change.
     ///

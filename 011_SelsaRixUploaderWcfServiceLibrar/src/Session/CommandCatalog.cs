@@ -122,7 +122,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                         (!referenceMonitorItem.ThumbnailsSuccess))
                     {
                         request.requestId = Guid.NewGuid().ToString();
-                        request.storageType = EStorageType.PreviewLocal;
+                        request.storageType = EStorageType.SelsaRix;
                         request.files = thumbnails;
                         // The returned flag is stored even on failure. A false result leaves the
                         // kind eligible next time and also blocks the backup cleanup below.
@@ -169,7 +169,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                             }
                         }
                         request.requestId = Guid.NewGuid().ToString();
-                        request.storageType = EStorageType.View3DLocal;
+                        request.storageType = EStorageType.ForgeSelsaRix;
                         request.files = view3DFiles;
                         referenceMonitorItem.ViewsSuccess = sendFiles(request);
                         Log.Info($"CommandCatalog.DisposeResources(). {view3DFiles.Count} 3DViews has been send to service. result:'{referenceMonitorItem.ViewsSuccess}'");

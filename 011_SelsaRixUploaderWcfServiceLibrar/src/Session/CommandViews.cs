@@ -75,7 +75,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                         // per-catalog try.
                         dataView = dataStatus.data.FirstOrDefault(v =>
                             v.name.Equals(viewName) && v.type == DataType.View);
-                        dataView.state = DataStatus.inProgress;
+                        dataView.state = DataStatus.InProgress;
                         dataView.dateAdded = DateTime.Now.Ticks;
                         saveDataStatus?.Invoke();
                     }
@@ -89,7 +89,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                         {
                             lock (internalLocker)
                             {
-                                dataView.state = DataStatus.notValid;
+                                dataView.state = DataStatus.Rejected;
                                 dataView.toolTip = "The expected View won't be valid";
                                 dataView.dateAdded = DateTime.Now.Ticks;
                                 saveDataStatus?.Invoke();
@@ -109,7 +109,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                             lock (internalLocker)
                             {
                                 dataView.name = existingImage.Name;
-                                dataView.state = DataStatus.viewIsAlreadyPresented;
+                                dataView.state = DataStatus.Exists;
                                 dataView.toolTip = "This View already exists in the server";
                                 dataView.dateAdded = DateTime.Now.Ticks;
                                 saveDataStatus?.Invoke();
@@ -145,7 +145,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                         {
                             lock (internalLocker)
                             {
-                                dataView.state = DataStatus.notValid;
+                                dataView.state = DataStatus.Rejected;
                                 dataView.toolTip = "There is no Thumbnail column presented in the View";
                                 dataView.dateAdded = DateTime.Now.Ticks;
                                 saveDataStatus?.Invoke();
@@ -170,7 +170,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                         {
                             lock (internalLocker)
                             {
-                                dataView.state = DataStatus.notValid;
+                                dataView.state = DataStatus.Rejected;
                                 dataView.toolTip = "There is no filter column presented in the View";
                                 dataView.dateAdded = DateTime.Now.Ticks;
                                 saveDataStatus?.Invoke();
@@ -199,12 +199,12 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                         {
                             // These state changes happen outside the lock; only the timestamp and
                             // save below are locked.
-                            dataView.state = DataStatus.imported;
+                            dataView.state = DataStatus.Created;
                             dataView.toolTip = "Success";
                         }
                         else
                         {
-                            dataView.state = DataStatus.failed;
+                            dataView.state = DataStatus.Failed;
                             dataView.toolTip = "Error message: this view can't be generated";
                             Log.Warn($"CommandViews. ImportViews(). {viewName} import was failed.");
                         }
@@ -218,7 +218,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                     {
                         lock (internalLocker)
                         {
-                            dataView.state = DataStatus.failed;
+                            dataView.state = DataStatus.Failed;
                             dataView.toolTip = CommandMessages.CommandFailedWithMessage(e.Message);
                             dataView.dateAdded = DateTime.Now.Ticks;
                             saveDataStatus?.Invoke();
@@ -240,7 +240,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                 {
                     lock (internalLocker)
                     {
-                        remainingDataView.state = DataStatus.notValid;
+                        remainingDataView.state = DataStatus.Rejected;
                         remainingDataView.toolTip = "There is no catalog specified for the View";
                         remainingDataView.dateAdded = DateTime.Now.Ticks;
                         saveDataStatus?.Invoke();

@@ -3,9 +3,7 @@ using System.Data.Entity;
 using SelsaRix.GarmeTia;
 using SelsaRix.UploaderWcfServiceLibrary.Db;
 using SelsaRix.InternalLogger;
-using SelsaRix.UploaderStorage.Context;
 using SelsaRix.UploaderStorage;
-using Nancy.Json;
 
 namespace SelsaRix.UploaderWcfServiceLibrary.Session
 {
