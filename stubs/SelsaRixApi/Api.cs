@@ -83,9 +83,9 @@ namespace SelsaRixApi
 
             // Catalogs and part numbers.
             R("GET", "v1/api/inventory/{id}", q => Get(q["id"], Catalog).Json, false);
-            R("GET", "v1/api/graph/inventories", q => new JArray(Catalogs().Where(d => q["catalogType"] == null || string.Equals((string)d.Json["catalogType"], q["catalogType"], StringComparison.OrdinalIgnoreCase)).Select(Node)), false);
-            R("GET", "v1/api/graph/inventories/bypartnumber", q => new JArray(Catalogs().Where(d => PartNumbers(d.Json).Contains(q["partNumber"])).Select(Node)), false);
-            R("POST", "v1/api/inventory/find/byparams", q => new JArray(Catalogs().Where(d => q.Json["autoPartNumbers"]?.Value<bool>() != true || d.Json.Value<bool>("autoPartNumbers")).Select(Node)), false);
+            R("GET", "v1/api/graph/inventories", q => new JArray(Catalogs().Where(d => q["catalogType"] == null || string.Equals((string)d.Json["catalogType"], q["catalogType"], StringComparison.OrdinalIgnoreCase)).Select(d => CatalogNode(d, q.Login))), false);
+            R("GET", "v1/api/graph/inventories/bypartnumber", q => new JArray(Catalogs().Where(d => PartNumbers(d.Json).Contains(q["partNumber"])).Select(d => CatalogNode(d, q.Login))), false);
+            R("POST", "v1/api/inventory/find/byparams", q => new JArray(Catalogs().Where(d => q.Json["autoPartNumbers"]?.Value<bool>() != true || d.Json.Value<bool>("autoPartNumbers")).Select(d => CatalogNode(d, q.Login))), false);
             R("POST", "v1/api/inventory/partnumbersetup", q => { var d = NewDoc(Catalog, (string)q.Json["name"], q.Login); ApplyPnSetup(d, q.Json); return d.Json; }, false);
             R("PATCH", "v1/api/inventory/{id}/partnumbersetup", q => { ApplyPnSetup(Get(q["id"], Catalog), q.Json); return null; }, false);
             R("GET", "v1/api/inventory/{id}/partnumber/next", q => new JObject { ["partnumber"] = NextPartNumber(Get(q["id"], Catalog), false) }, false);
@@ -244,7 +244,7 @@ namespace SelsaRixApi
             foreach (var doc in stored)
             {
                 var item = stored.SelectMany(d => Flatten(d.Items)).FirstOrDefault(i => (string)i["sourceId"] == (string)doc.Json["sourceId"]);
-                doc.Json["bomPartNumber"] = item == null ? null : PartNumberOf(item);
+                doc.Json["bomPartNumber"] = item == null ? (string)doc.Json["name"] : PartNumberOf(item);
             }
 
             return stored;
@@ -268,7 +268,7 @@ namespace SelsaRixApi
             items.OfType<JObject>().SelectMany(i => new[] { i }.Concat(Flatten(i["items"] as JArray ?? new JArray())));
 
         static string PartNumberOf(JObject item) =>
-            (string)(item["properties"] as JArray)?.FirstOrDefault(p => string.Equals((string)p["name"], "Part Number", StringComparison.OrdinalIgnoreCase))?["value"];
+            (string)(item["properties"] as JArray)?.FirstOrDefault(p => string.Equals((string)p["name"], "Part Number", StringComparison.OrdinalIgnoreCase))?["value"] ?? (string)item["name"];
 
         static void FillRows(JObject json, JArray items)
         {
@@ -282,12 +282,13 @@ namespace SelsaRixApi
                 return id;
             }
 
-            Column("Part Number", "partNumber", "T");
+            var partNumber = Column("Part Number", "partNumber", "T");
             var quantity = Column("Quantity", "quantity", "N");
             foreach (var item in Flatten(items))
             {
                 var rowId = "row" + (data.Count + 1);
-                var row = new JObject { [quantity] = ((double?)item["quantity"] ?? 1).ToString(System.Globalization.CultureInfo.InvariantCulture) };
+                // The client names an item by its part number (SerializerContext.GetName); a "Part Number" property wins.
+                var row = new JObject { [partNumber] = item["name"], [quantity] = ((double?)item["quantity"] ?? 1).ToString(System.Globalization.CultureInfo.InvariantCulture) };
                 foreach (var p in (item["properties"] as JArray ?? new JArray()).OfType<JObject>())
                     row[Column((string)p["name"], (string)p["sourcePropertyId"], (string)p["type"])] = (string)p["value"];
                 data[rowId] = row;
@@ -313,6 +314,19 @@ namespace SelsaRixApi
             if (!int.TryParse(rev, out var n) || n < 1 || n > doc.Revisions.Count + 1)
                 throw new ApiError(404, "not_found", $"Revision {rev} of '{doc.Id}' does not exist.");
             return n == doc.Revisions.Count + 1 ? doc.Json : doc.Revisions[n - 1];
+        }
+
+        /// <summary>
+        /// A catalog as listed to login: its creator holds every right on it (permission 7, "w"), other
+        /// team members may only read it (permission 1, "r"). The client offers only the former.
+        /// </summary>
+        static JObject CatalogNode(Doc d, string login)
+        {
+            var node = Node(d);
+            var own = (string)d.Json["created_by"] == login;
+            node["permission"] = own ? 7 : 1;
+            node["permissionString"] = own ? "w" : "r";
+            return node;
         }
 
         static JObject Node(Doc d) => new JObject

@@ -48,6 +48,9 @@ namespace SelsaRixApi
             Program.Route("POST", "v1/api/customobject/design/{id}/filerefs", q => UpdateFileRefs("customobject/" + q["id"], q));
             Program.Route("GET", "v1/api/{type}/{id}/filerefs", q => fileRefs.TryGetValue(q["type"] + "/" + q["id"], out var refs) ? refs : new JObject());
             Program.Route("GET", "v1/api/customobject/design/{id}/filerefs", q => fileRefs.TryGetValue("customobject/" + q["id"], out var refs) ? refs : new JObject());
+            // Names of the files referenced from a catalog's rows (read by the importer's smart sync).
+            Program.Route("GET", "v1/api/inventory/{id}/files/names", q => new JArray((fileRefs.TryGetValue("inventory/" + q["id"], out var rows) ? rows.Properties() : Enumerable.Empty<JProperty>())
+                .SelectMany(r => (r.Value as JArray ?? new JArray()).OfType<JObject>()).Select(f => (string)f["fileName"]).Where(n => !string.IsNullOrEmpty(n)).Distinct()));
 
             // View configurations.
             Program.Route("GET", "v1/api/viewconfigs/list", q => new JArray(views));

@@ -51,7 +51,7 @@ namespace SelsaRix.Importer
                     Log.Warn("AddInDriveInitializer.IsDriveAvailable(). Failed to retireve profile info. Re-attemtiong...");
                     // A failed profile lookup triggers one re-authentication and a single second
                     // lookup.
-                    if (GarmeTia.Utils.CheckConnectionByAuth(apiClient, configuration, Importer.Helpers.Utils.AuthFlowCallback))
+                    if (GarmeTia.Utils.CheckConnectionByAuth(apiClient, configuration, Helpers.Utils.AuthFlowCallback))
                     {
                         Log.Warn("AddInDriveInitializer.IsDriveAvailable(). Successfully resolved profile info.");
                         userProfile = apiClient.GetUserProfileInfo();

@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using SelsaRix.ConfigurationStore;
 using SelsaRix.ConfigurationStore.Enums;
 using SelsaRix.ConfigurationStore.Models;
-using SelsaRix.ConfigurationStore.Utils;
 using SelsaRix.InternalLogger;
 using SelsaRix.GarmeTia;
 using SelsaRix.UI;
@@ -25,7 +24,7 @@ namespace SelsaRix.Importer
     /// </summary>
     public class Importer<T> where T : ConfigurationModel, new()
     {
-        private ConfigurationStore<T> _configurationStore;
+        private SelsaRix.ConfigurationStore.ConfigurationStore<T> _configurationStore;
 
         public Func<String> CustomMsgProvider { get; set; }
 
@@ -110,9 +109,9 @@ namespace SelsaRix.Importer
         /// <summary>
         /// Override point for derived importers that need a different configuration store.
         /// </summary>
-        protected virtual ConfigurationStore<T> LoadConfigurationStore()
+        protected virtual SelsaRix.ConfigurationStore.ConfigurationStore<T> LoadConfigurationStore()
         {
-            return new ConfigurationStore<T>();
+            return new SelsaRix.ConfigurationStore.ConfigurationStore<T>();
         }
 
         /// <summary>

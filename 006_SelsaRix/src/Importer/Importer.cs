@@ -559,7 +559,7 @@ namespace SelsaRix.Importer
                 return false;
             }
             var bom = serializer.BoMStructure;
-         var catalog = serializer.CatalogStructure;
+         var catalog = serializer.CatalogStructure ?? new BoMStructure();
          var catalogDocument = catalog?.inventorydocument?.ToList();
          // With exactly one document its items list is used directly, so removing items below also
          // changes catalogItemList. With several documents a flattened copy is made instead.
@@ -1617,7 +1617,7 @@ namespace SelsaRix.Importer
             if (uploadFilesRequest2 != null && uploadFilesRequest2.Length > 0)
             {
                uploadFilesRequest.requestId = Guid.NewGuid().ToString();
-               uploadFilesRequest.storageType = _configuration.CloudType;
+               uploadFilesRequest.storageType = (EStorageType)_configuration.CloudType;
 
                uploadFilesRequest.files = uploadFilesRequest2;
                var result = serviceClient.UploadFiles(uploadFilesRequest);
@@ -1781,7 +1781,7 @@ namespace SelsaRix.Importer
             if (uploadFilesRequest2 != null && uploadFilesRequest2.Length > 0)
             {
                uploadFilesRequest.requestId = Guid.NewGuid().ToString();
-               uploadFilesRequest.storageType = _configuration.CloudType;
+               uploadFilesRequest.storageType = (EStorageType)_configuration.CloudType;
 
                uploadFilesRequest.files = uploadFilesRequest2;
                var result = _api.UploadFiles(uploadFilesRequest, port);

@@ -23,6 +23,7 @@ using SelsaRix.UI.Forms;
 using SelsaRix.UI.Properties;
 using SelsaRix.UI.WPF.Dialogs;
 using SelsaRix.UI.WPF.PNGeneration;
+using ProgressDialog = SelsaRix.UI.WPF.Dialogs.ProgressDialog;
 using ICADEntity = SelsaRix.Serializer.Model.ICADEntity;
 using MessageBox = System.Windows.MessageBox;
 using MsgButtons = System.Windows.MessageBoxButton;
@@ -65,7 +66,7 @@ namespace SelsaRix.Importer
                 if (IntPtr.Zero == _parentWindow)
                     _parentWindow = GarmeTia.Utils.GetCurrentProcessWindowHandle();
 
-                return (UI.WindowWrapper)_parentWindow;
+                return new UI.WindowWrapper(_parentWindow);
             }
             set => _parentWindow = value.Handle;
         }
@@ -349,7 +350,7 @@ namespace SelsaRix.Importer
             {
                 foreach (var entity in invalidEntities)
                 {
-                    processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(entity.FilePath), AssignedPartNumber = "-", Catalog = new NameValuePair<string>(), IsAssigned = false, Result = PNGenerationResultDialog.Status.ReadOnly });
+                    processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(entity.FilePath), AssignedPartNumber = "-", Catalog = new NameValuePair<string>(), IsAssigned = false, Result = PNGenerationResultDialog.Status.SkippedReadonly });
                 }
             }
 
@@ -955,7 +956,7 @@ namespace SelsaRix.Importer
                     Log.InfoPartNumberReport($@"User skipped part number generation for the following items {skippedEntityNames}");
                     foreach (var item in renamedSelsaRixItems)
                     {
-                        processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(item.Item1.FilePath), AssignedPartNumber = "-", Catalog = new NameValuePair<string>(), IsAssigned = false, Result = PNGenerationResultDialog.Status.Renamed });
+                        processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(item.Item1.FilePath), AssignedPartNumber = "-", Catalog = new NameValuePair<string>(), IsAssigned = false, Result = PNGenerationResultDialog.Status.SkippedRenamed });
                     }
                     // When the user declines, renamed items are reported as Renamed and removed,
                     // so the second pass processes only new or overwritten items.
@@ -996,10 +997,10 @@ namespace SelsaRix.Importer
                     // A null part number here means the request threw or returned nothing, and is
                     // shown as Failed. A non-null value can only be the range-exceeded marker, and
                     // is shown as Exceeded.
-                    processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(entity.FilePath), AssignedPartNumber = "-", Catalog = new NameValuePair<string>() { Name = selectedCatalogName, Value = selectedCatalogId }, IsAssigned = false, Result = (generatePartNumber == null ? PNGenerationResultDialog.Status.Failed : PNGenerationResultDialog.Status.Exceeded) });
+                    processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(entity.FilePath), AssignedPartNumber = "-", Catalog = new NameValuePair<string>() { Name = selectedCatalogName, Value = selectedCatalogId }, IsAssigned = false, Result = (generatePartNumber == null ? PNGenerationResultDialog.Status.Error : PNGenerationResultDialog.Status.PNRangeExceeded) });
                     return new Tuple<bool?, PnGenerationError>(false, new PnGenerationError() { CatalogId = selectedCatalogId, CatalogName = selectedCatalogName, Entity = entity, Storage = storage });
                 }
-                processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(entity.FilePath), AssignedPartNumber = generatePartNumber, Catalog = new NameValuePair<string>() { Name = selectedCatalogName, Value = selectedCatalogId }, IsAssigned = true, Result = PNGenerationResultDialog.Status.Success });
+                processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(entity.FilePath), AssignedPartNumber = generatePartNumber, Catalog = new NameValuePair<string>() { Name = selectedCatalogName, Value = selectedCatalogId }, IsAssigned = true, Result = PNGenerationResultDialog.Status.Assigned });
             }
 
             // This flag is never cleared. Reaching this line always means every processed entity

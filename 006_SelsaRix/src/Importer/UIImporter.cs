@@ -25,6 +25,7 @@ using SelsaRix.GarmeTia.Models.SelsaRixDocument;
 using SelsaRix.GarmeTia.Models.User;
 using SelsaRix.UI;
 using SelsaRix.UI.WPF.Dialogs;
+using ProgressDialog = SelsaRix.UI.WPF.Dialogs.ProgressDialog;
 
 namespace SelsaRix.Importer
 {

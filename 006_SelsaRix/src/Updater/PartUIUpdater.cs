@@ -8,9 +8,7 @@ using System.Windows.Forms;
 using SelsaRix.ConfigurationStore.Models;
 using SelsaRix.Importer.Model;
 using SelsaRix.InternalLogger;
-using SelsaRix.GarmeTia.Handlers;
 using SelsaRix.GarmeTia.Models.SelsaRixDocument;
-using SelsaRix.SelsaRixSerializer.Services;
 using SelsaRix.UI;
 using Column = SelsaRix.GarmeTia.Models.SelsaRixDocument.Column;
 

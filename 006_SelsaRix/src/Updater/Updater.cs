@@ -88,7 +88,7 @@ namespace SelsaRix.Updater
                 _bomApi.GetToken();
                 if (!_bomApi.IsTokenValid())
                 {
-                    Utils.CheckConnectionByAuth(_bomApi, ch, Utils.AuthFlowCallback);
+                    GarmeTia.Utils.CheckConnectionByAuth(_bomApi, ch, Importer.Helpers.Utils.AuthFlowCallback);
                 }
 
                 return _bomApi;
@@ -281,7 +281,7 @@ namespace SelsaRix.Updater
             }
 
             // Check permissions
-            if (!Utils.CheckIfUserCanExportData(_bomApi))
+            if (!GarmeTia.Utils.CheckIfUserCanExportData(_bomApi))
             {
                 throw new ArgumentException("Failed to export due to access restricting");
             }

@@ -1,14 +1,11 @@
 using SelsaRix.ConfigurationStore;
-using SelsaRix.ConfigurationStore.Class;
 using SelsaRix.ConfigurationStore.Enums;
 using SelsaRix.ConfigurationStore.Models;
 using SelsaRix.GarmeTia;
 using SelsaRix.GarmeTia.Enums;
 using SelsaRix.GarmeTia.Models;
 using SelsaRix.GarmeTia.Models.User;
-using SelsaRix.UI.Extensions;
 using SelsaRix.UI.Forms;
-using SelsaRix.UI.Helpers;
 using SelsaRix.UI.Properties;
 using Newtonsoft.Json;
 using System;

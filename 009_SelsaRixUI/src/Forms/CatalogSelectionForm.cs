@@ -89,14 +89,14 @@ namespace SelsaRix.UI.Forms
                 // going empty.
                 catalogs = new List<NameValuePair<string>>
                 {
-                    (NameValuePair<string>)cbAddToCatalog.SelectedItem
+                    (cbAddToCatalog.SelectedItem as NameValuePair<string>?).GetValueOrDefault()
                 };
                 UIHelper.ShowErrorMessage(f.Message, "Validation error", null, false, true);
             }
 
             // Drops null entries (such as the fallback when nothing was selected) and catalogs
             // listed for update, so the Add list offers only the other writable catalogs.
-            var catalogsSource = catalogs?.Where(c => c != null && !hashSetUpdateCatalogs.Contains(c.Value)).ToList();
+            var catalogsSource = catalogs?.Where(c => c.Value != null && !hashSetUpdateCatalogs.Contains(c.Value)).ToList();
             cbAddToCatalog.DataSource = catalogsSource;
             // The default is preselected only if it is still in the filtered list; otherwise the
             // combo keeps its own first item.

@@ -30,6 +30,24 @@ namespace SelsaRix.Monitor.UploaderServiceReference {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Completed = 7,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Error = 8,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Warning = 9,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SourceVersionChanged = 10,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Active = 11,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Pending = 12,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Anticipated = 13,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]

@@ -6,7 +6,6 @@ using SelsaRix.Dashboard;
 using SelsaRix.InternalLogger;
 using SelsaRix.GarmeTia;
 using SelsaRix.GarmeTia.Models;
-using SelsaRix.GarmeTia.Models.Items;
 using SelsaRix.Serializer;
 using SelsaRix.Serializer.Model;
 using SelsaRix.UI;

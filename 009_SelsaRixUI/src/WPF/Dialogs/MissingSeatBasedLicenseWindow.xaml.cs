@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using SelsaRix.UI.Properties;
-using SelsaRix.GarmeTia.Models.Customer;
 
 namespace SelsaRix.UI.WPF.Dialogs
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using SelsaRix.ConfigurationStore;
 using SelsaRix.ConfigurationStore.Enums;
 using SelsaRix.ConfigurationStore.Models;
-using ViewModelBase = SelsaRix.UI.WPF.MainWindow.ViewModelBase;
+using ViewModelBase = SelsaRix.UI.WPF.ViewModelBase;
 
 namespace SelsaRix.UI.WPF.SettingsWindow.SettignsViewModels
 {

@@ -1,11 +1,6 @@
 using SelsaRix.ConfigurationStore.Models;
 using SelsaRix.GarmeTia;
-using SelsaRix.GarmeTia.Model;
-using SelsaRix.GarmeTia.Oss;
 using SelsaRix.UI.WPF.Commands;
-using SelsaRix.UI.WPF.SettingsWindow.Windows;
-using SelsaRix.UI.WPF.StartWindowInstaller;
-using SelsaRix.UI.WPF.UploadWindow.ViewModels;
 using System;
 using System.Diagnostics;
 using System.Windows.Input;

@@ -1,6 +1,5 @@
 using SelsaRix.ConfigurationStore.Enums;
 using SelsaRix.ConfigurationStore.Models;
-using SelsaRix.GarmeTia.Oss;
 using SelsaRix.UI.WPF.Commands;
 using SelsaRix.UI.WPF.SettingsWindow.SettignsViewModels;
 using System;

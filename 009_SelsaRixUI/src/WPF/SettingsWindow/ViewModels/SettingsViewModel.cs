@@ -12,7 +12,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using ConfigurationModel = SelsaRix.ConfigurationStore.Models.ConfigurationModel;
-using ConfigurationNode = SelsaRix.ConfigurationStore.Models.ConfigurationNode;
 using Profile = SelsaRix.GarmeTia.Models.User.Profile;
 using static SelsaRix.GarmeTia.Utils;
 

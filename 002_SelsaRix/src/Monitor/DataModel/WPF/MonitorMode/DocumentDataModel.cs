@@ -1,8 +1,6 @@
-using App = SelsaRix.Main.Application;
 using SelsaRix.UI;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using SelsaRix.Plugin;
 using System.Collections.Concurrent;
 using Match = System.Text.RegularExpressions.Match;
 
