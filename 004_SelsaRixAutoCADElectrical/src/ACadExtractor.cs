@@ -130,7 +130,7 @@ namespace SelsaRix.AutoCADElectrical
                 }
                 
                 var dashboard = new UIDashboard(Application.MainWindow.Handle, autocadContext.SourceProductName, config);
-                var teamSettings = importer.GetTeamSettings<ConfigurationModelAutoCADElectrical>(configuration.UserLogin);
+                var teamSettings = importer.GetTeamSettings<ConfigurationModelAutoCADElectrical>(configuration.UserLogin, out _);
                 if (teamSettings != null)
                 {
                     if (!importer.ApplyTeamSettings(teamSettings, dashboard))
@@ -255,7 +255,7 @@ namespace SelsaRix.AutoCADElectrical
             }
             
             var dashboard = new UIDashboard(Application.MainWindow.Handle, autocadContext.SourceProductName, configuration);
-            var teamSettings = importer.GetTeamSettings<ConfigurationModelAutoCADElectrical>(configuration.UserLogin);
+            var teamSettings = importer.GetTeamSettings<ConfigurationModelAutoCADElectrical>(configuration.UserLogin, out _);
             if (teamSettings != null)
             {
                 if (!importer.ApplyTeamSettings(teamSettings, dashboard))

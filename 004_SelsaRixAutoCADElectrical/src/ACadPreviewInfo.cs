@@ -6,7 +6,6 @@ using SelsaRix.UI.Previews;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CloudType = SelsaRix.ConfigurationStore.Enums.CloudType;
 
 namespace SelsaRix.AutoCADElectrical
 {
