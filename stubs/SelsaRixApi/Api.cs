@@ -1,5 +1,6 @@
 // A small working replacement of the SelsaRix web API for running and testing the client here.
-// The endpoints, over an in-memory store. Paths are those of the client's Properties/Resources.resx.
+// The endpoints, over an in-memory store. Paths are those of the client's Properties/Resources.resx;
+// the custom-object (design folder) endpoints are in Api.CustomObjects.cs.
 // Every licence, seat or trial question is refused: the profile carries only a trial licence and
 // licence sessions cannot be registered.
 using System;
@@ -11,11 +12,16 @@ using Newtonsoft.Json.Linq;
 
 namespace SelsaRixApi
 {
-    /// <summary>A stored document (BOM, catalog) with the items it was imported from and its revisions.</summary>
+    /// <summary>
+    /// A stored document (BOM, catalog, custom object) with the items it was imported from, its revisions,
+    /// and for custom objects the lock status of its items by source id.
+    /// </summary>
     public class Doc
     {
         public JObject Json;
         public JArray Items = new JArray();
+        public JObject ObjectRefs = new JObject();
+        public Dictionary<string, string> Locks = new Dictionary<string, string>();
         public List<JObject> Revisions = new List<JObject>();
         public List<string> Inventories = new List<string>();
         public long? NextSequence;
@@ -23,7 +29,7 @@ namespace SelsaRixApi
         public string Type => (string)Json["documentType"];
     }
 
-    public static class Api
+    public static partial class Api
     {
         public static readonly object Store = new object();
         static readonly Dictionary<string, Doc> docs = new Dictionary<string, Doc>();
@@ -32,7 +38,7 @@ namespace SelsaRixApi
         static readonly Dictionary<string, JToken> teamSettings = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, JObject> transactions = new Dictionary<string, JObject>();
         static readonly JArray templates = new JArray(new JObject { ["id"] = "tpl-default", ["templateId"] = "default", ["name"] = "Default BOM", ["nameuri"] = "Default%20BOM", ["status"] = "active", ["user"] = "system", ["createdBy"] = "system" });
-        const string BomDoc = "BOMDocument", Catalog = "ItemsDocument";
+        const string BomDoc = "BOMDocument", Catalog = "ItemsDocument", CustomObject = "CustomObjectDocument";
         const long StorageSize = 10L * 1024 * 1024 * 1024;
 
         public static void Register()
@@ -64,11 +70,15 @@ namespace SelsaRixApi
             R("POST", "v1/api/inventory/import", q => Import(q, Catalog), false);
             R("POST", "v2/api/document/import", q => ImportAsync(q, BomDoc), false);
             R("POST", "v2/api/inventory/import", q => ImportAsync(q, Catalog), false);
+            R("POST", "v1/api/customobject/import", q => Import(q, CustomObject), false);
+            R("POST", "v2/api/customobject/import", q => ImportAsync(q, CustomObject), false);
             R("GET", "v2/api/transaction/{txn}", q => transactions.TryGetValue(q["txn"], out var t) ? t : throw new ApiError(404, "not_found", "Unknown transaction " + q["txn"]), false);
 
             // Documents.
             R("GET", "v1/api/document/find/bysource/{product}", q => new JArray(FindBySource(q, BomDoc).Where(d => q["generationParams.bomType"] == null || (string)d.Json["generationParams"]?["bomType"] == q["generationParams.bomType"]).Select(d => d.Json)), false);
-            R("GET", "v1/api/inventory/find/bysource/{product}", q => new JArray(FindBySource(q, Catalog).Select(d => d.Json)), false);
+            // A catalog is found by its own source id or by the source id of an item it holds.
+            R("GET", "v1/api/inventory/find/bysource/{product}", q => new JArray(Catalogs().Where(d => (string)d.Json["sourceProduct"] == q["product"]
+                && ((string)d.Json["sourceId"] == q["sourceId"] || Flatten(d.Items).Any(i => (string)i["sourceId"] == q["sourceId"]))).Select(d => d.Json)), false);
             R("POST", "v1/api/document/find/byparams", q => new JArray(docs.Values.Where(d => ((JObject)q.Json).Properties().All(p => JToken.DeepEquals(d.Json[p.Name], p.Value))).Select(d => d.Json)), false);
             R("GET", "v1/api/document/{id}", q => Get(q["id"]).Json, false);
             R("DELETE", "v1/api/document/{id}", q => { Get(q["id"]); docs.Remove(q["id"]); return null; }, false);
@@ -89,7 +99,11 @@ namespace SelsaRixApi
             R("POST", "v1/api/inventory/partnumbersetup", q => { var d = NewDoc(Catalog, (string)q.Json["name"], q.Login); ApplyPnSetup(d, q.Json); return d.Json; }, false);
             R("PATCH", "v1/api/inventory/{id}/partnumbersetup", q => { ApplyPnSetup(Get(q["id"], Catalog), q.Json); return null; }, false);
             R("GET", "v1/api/inventory/{id}/partnumber/next", q => new JObject { ["partnumber"] = NextPartNumber(Get(q["id"], Catalog), false) }, false);
+            // Design links of catalog rows ({items: [{partNumber, sourceId, objectRefs: [{propertyName, refs}]}]}), merged by row and property.
+            R("POST", "v1/api/inventory/{id}/objectrefs", q => { SetObjectRefs(Get(q["id"], Catalog), q.Json["items"] as JArray ?? throw new ApiError(400, "bad_request", "No items were sent.")); return null; }, false);
+            R("GET", "v1/api/inventory/{id}/objectrefs", q => Get(q["id"], Catalog).ObjectRefs, false);
             R("GET", "v1/api/inventory/{id}/partnumber/next/create", q => new JObject { ["partnumber"] = NextPartNumber(Get(q["id"], Catalog), true) }, false);
+            RegisterCustomObjects(R);
         }
 
         static object SignIn(Req q)
@@ -208,34 +222,55 @@ namespace SelsaRixApi
 
         /// <summary>
         /// Stores each document of the import JSON (the first array in it: bomdocument, inventorydocument,
-        /// ...). A document with the same source, configuration, type and BOM type is updated as a new
-        /// revision. Columns come from the item properties, rows from the items depth-first.
+        /// ...). Columns come from the item properties, rows from the items depth-first. A BOM with the same
+        /// source, configuration and BOM type is updated as a new revision; so is a custom object with the
+        /// same source id (else name and parent). A catalog with a mergeDocumentId gets its items merged into
+        /// that catalog; one with a source id replaces the items of the catalog of that source id; one
+        /// without merges into the catalog of its name. Custom objects name their parent by parentId or by
+        /// parentSourceId (a document listed before them, or stored).
         /// </summary>
         static List<Doc> ImportDocuments(Req q, string type)
         {
             var body = q.Json;
             var list = body as JArray ?? body.Children<JProperty>().Select(p => p.Value).OfType<JArray>().FirstOrDefault()
                        ?? throw new ApiError(400, "bad_request", "The import holds no documents.");
-            var bomType = type == Catalog ? "Catalog" : q["bomType"] ?? (string)list.FirstOrDefault()?["generationParams"]?["bomType"] ?? "MultiLevelBOM";
+            var bomType = type == Catalog ? "Catalog" : type == CustomObject ? q["bomType"] ?? "CustomObject"
+                        : q["bomType"] ?? (string)list.FirstOrDefault()?["generationParams"]?["bomType"] ?? "MultiLevelBOM";
             var stored = new List<Doc>();
             foreach (var source in list.OfType<JObject>())
             {
-                var doc = docs.Values.FirstOrDefault(d => d.Type == type && (string)d.Json["sourceId"] == (string)source["sourceId"] && (string)d.Json["sourceProduct"] == (string)source["sourceProduct"]
-                                                         && (string)d.Json["configurationName"] == (string)source["configurationName"] && (string)d.Json["generationParams"]?["bomType"] == bomType);
+                var sourceId = (string)source["sourceId"];
+                var mergeId = type == Catalog ? (string)source["mergeDocumentId"] : null;
+                var parentId = type != CustomObject ? null : (string)source["parentId"] ?? (source["parentSourceId"] == null ? null
+                    : stored.Concat(docs.Values).FirstOrDefault(d => d.Type == CustomObject && (string)d.Json["sourceId"] == (string)source["parentSourceId"])?.Id
+                      ?? throw new ApiError(400, "bad_request", $"No custom object has the source id '{source["parentSourceId"]}'."));
+                var doc = !string.IsNullOrEmpty(mergeId) ? Get(mergeId, Catalog) : docs.Values.FirstOrDefault(d => d.Type == type && (string.IsNullOrEmpty(sourceId) && type != BomDoc
+                    ? string.Equals((string)d.Json["name"], (string)source["name"], StringComparison.OrdinalIgnoreCase) && (type == Catalog || (string)d.Json["parentId"] == parentId)
+                    : (string)d.Json["sourceId"] == sourceId && (string)d.Json["sourceProduct"] == (string)source["sourceProduct"]
+                      && (type == CustomObject || (string)d.Json["configurationName"] == (string)source["configurationName"] && (string)d.Json["generationParams"]?["bomType"] == bomType)));
+                var merge = doc != null && type == Catalog && (!string.IsNullOrEmpty(mergeId) || string.IsNullOrEmpty(sourceId));
                 if (doc == null)
                     doc = NewDoc(type, (string)source["name"], q.Login);
                 else
                     doc.Revisions.Add((JObject)doc.Json.DeepClone());
 
                 var json = doc.Json;
-                foreach (var key in new[] { "name", "sourceId", "sourceProduct", "sourceProductVersion", "configurationName", "extractorVersion" })
+                foreach (var key in new[] { "sourceProduct", "sourceProductVersion", "configurationName", "extractorVersion" }.Concat(merge ? new string[0] : new[] { "name", "sourceId" }))
                     json[key] = source[key];
+                json["nameuri"] = Uri.EscapeDataString((string)json["name"] ?? "");
                 json["generationParams"] = new JObject { ["bomType"] = bomType };
+                if (type == CustomObject)
+                {
+                    json["parentId"] = parentId;
+                    json["designObject"] = (bool?)source["isDesign"] ?? true;
+                    json["designDocumentType"] = (string)source["designDocumentType"] ?? (string)json["designDocumentType"] ?? "MULTI_LEVEL";
+                    json["customObjectTypeId"] = q["typeId"] ?? (string)json["customObjectTypeId"] ?? (string)DefaultType()["id"];
+                }
                 json["updated_by"] = q.Login;
                 json["updated"] = DateTime.UtcNow.ToString("o");
                 json["documentUpdatedVersion"] = doc.Revisions.Count;
                 json["bomUpdatedVersion"] = doc.Revisions.Count;
-                doc.Items = source["items"] as JArray ?? new JArray();
+                doc.Items = merge ? MergeItems(doc.Items, source["items"] as JArray) : source["items"] as JArray ?? new JArray();
                 FillRows(json, doc.Items);
                 stored.Add(doc);
             }
@@ -258,10 +293,35 @@ namespace SelsaRixApi
             var txn = new JObject
             {
                 ["txnid"] = Guid.NewGuid().ToString("N"), ["status"] = "Completed",
-                ["documents"] = new JArray(stored.Select(d => new JObject { ["id"] = d.Id, ["name"] = d.Json["name"], ["type"] = d.Type, ["parentId"] = null }))
+                ["documents"] = new JArray(stored.Select(d => new JObject { ["id"] = d.Id, ["name"] = d.Json["name"], ["type"] = d.Type, ["parentId"] = d.Json["parentId"] }))
             };
             transactions[(string)txn["txnid"]] = txn;
             return txn;
+        }
+
+        /// <summary>Items of a catalog with the new items merged in: an item of the same part number is replaced, others are added.</summary>
+        static JArray MergeItems(JArray items, JArray added)
+        {
+            var merged = new JArray(items.OfType<JObject>().Select(i => i.DeepClone()));
+            foreach (var item in (added ?? new JArray()).OfType<JObject>())
+            {
+                var same = merged.OfType<JObject>().FirstOrDefault(i => PartNumberOf(i) == PartNumberOf(item));
+                if (same != null) same.Replace(item.DeepClone()); else merged.Add(item.DeepClone());
+            }
+
+            return merged;
+        }
+
+        static void SetObjectRefs(Doc doc, JArray items)
+        {
+            foreach (var item in items.OfType<JObject>())
+            {
+                var row = (string)item["partNumber"] ?? (string)item["sourceId"] ?? throw new ApiError(400, "bad_request", "An item needs a partNumber or a sourceId.");
+                var refs = doc.ObjectRefs[row] as JObject ?? new JObject();
+                foreach (var objectRef in (item["objectRefs"] as JArray ?? new JArray()).OfType<JObject>())
+                    refs[(string)objectRef["propertyName"] ?? ""] = objectRef["refs"] ?? new JArray();
+                doc.ObjectRefs[row] = refs;
+            }
         }
 
         static IEnumerable<JObject> Flatten(JArray items) =>
@@ -397,13 +457,10 @@ namespace SelsaRixApi
             var partNumber = Format(sequence);
             if (create)
             {
+                // The reserved number becomes an item of the catalog, so its row stays when items are merged in.
                 catalog.NextSequence = sequence + Math.Max(step, 1);
-                var column = PartNumberColumn(catalog.Json);
-                if (column == null) { FillRows(catalog.Json, catalog.Items); column = PartNumberColumn(catalog.Json); }
-                var data = (JObject)catalog.Json["data"];
-                var rowId = "row" + (data.Count + 1);
-                data[rowId] = new JObject { [column] = partNumber };
-                catalog.Json["referenceData"][rowId] = new JObject();
+                catalog.Items.Add(new JObject { ["name"] = partNumber, ["type"] = "Part", ["quantity"] = 1, ["properties"] = new JArray(), ["items"] = new JArray() });
+                FillRows(catalog.Json, catalog.Items);
             }
 
             return partNumber;

@@ -22,14 +22,41 @@ namespace SelsaRixApi
         public ApiError(int status, string code, string message) : base(message) { Status = status; Code = code; }
     }
 
-    /// <summary>One call: route values, query, body and the signed-in login.</summary>
+    /// <summary>One call: route values, query, body (exact bytes and as UTF-8 text) and the signed-in login.</summary>
     public class Req
     {
-        public string Method, Path, Body, Login, BaseUrl;
+        public string Method, Path, Body, Login, BaseUrl, ContentType;
+        public byte[] Bytes = new byte[0];
         public Dictionary<string, string> Route = new Dictionary<string, string>();
         public NameValueCollection Query;
         public string this[string name] => Route.TryGetValue(name, out var v) ? v : Query[name];
         public JToken Json => string.IsNullOrWhiteSpace(Body) ? new JObject() : JToken.Parse(Body);
+
+        /// <summary>
+        /// The parts of a multipart body (boundary from the Content-Type, else the first line): name,
+        /// file name and the exact content bytes. Latin-1 maps each byte to one char, so no byte changes.
+        /// </summary>
+        public List<Tuple<string, string, byte[]>> Parts()
+        {
+            var latin1 = Encoding.GetEncoding(28591);
+            var text = latin1.GetString(Bytes);
+            var boundary = Regex.Match(ContentType ?? "", "boundary=\"?([^\";]+)").Groups[1].Value;
+            var delimiter = boundary != "" ? "--" + boundary : text.Split(new[] { "\r\n" }, 2, StringSplitOptions.None)[0];
+            if (delimiter.Length < 3 || !delimiter.StartsWith("--") || !text.StartsWith(delimiter, StringComparison.Ordinal))
+                throw new ApiError(400, "bad_request", "A multipart body is expected.");
+
+            var parts = new List<Tuple<string, string, byte[]>>();
+            foreach (var part in text.Split(new[] { "\r\n" + delimiter }, StringSplitOptions.None))
+            {
+                var split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                if (split < 0) continue;
+                var headers = Encoding.UTF8.GetString(latin1.GetBytes(part.Substring(0, split)));
+                string Header(string key) => Regex.Match(headers, "\\b" + key + "=\"([^\"]*)\"").Groups[1].Value;
+                parts.Add(Tuple.Create(Header("name"), Header("filename"), latin1.GetBytes(part.Substring(split + 4))));
+            }
+
+            return parts;
+        }
     }
 
     /// <summary>A raw answer (file bytes) instead of JSON.</summary>
@@ -87,9 +114,9 @@ namespace SelsaRixApi
             try
             {
                 var rawPath = request.RawUrl.Split('?')[0].Trim('/');
-                string body;
-                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
-                var req = new Req { Method = request.HttpMethod, Path = rawPath, Body = body, Query = request.QueryString, BaseUrl = baseUrl };
+                var body = new MemoryStream();
+                request.InputStream.CopyTo(body);
+                var req = new Req { Method = request.HttpMethod, Path = rawPath, Bytes = body.ToArray(), Body = Encoding.UTF8.GetString(body.ToArray()), ContentType = request.ContentType, Query = request.QueryString, BaseUrl = baseUrl };
                 var pathMatches = routes.Select(r => Tuple.Create(r, r.Item2.Match(rawPath))).Where(t => t.Item2.Success).ToList();
                 var match = pathMatches.FirstOrDefault(t => t.Item1.Item1 == request.HttpMethod);
                 if (match == null)

@@ -31,13 +31,15 @@ namespace SelsaRixApi
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Register()
         {
-            // Thumbnails of a BOM, catalog or custom-object document (multipart "file" parts); GET lists them.
+            // Thumbnails of a BOM, catalog or custom-object document (multipart "file" parts, stored byte-exact); GET lists them or answers one by name.
             Program.Route("POST", "v1/api/import/{kind}/{id}/image", q => AddImages(q["kind"] + "/" + q["id"], q));
             Program.Route("POST", "v1/api/import/customobject/design/{id}/image", q => AddImages("customobject/" + q["id"], q));
             Program.Route("GET", "v1/api/import/{kind}/{id}/image", q => ListImages(q["kind"] + "/" + q["id"]));
             Program.Route("GET", "v1/api/import/customobject/design/{id}/image", q => ListImages("customobject/" + q["id"]));
+            Program.Route("GET", "v1/api/import/{kind}/{id}/image/{name}", q => Image(q["kind"] + "/" + q["id"], q["name"]));
+            Program.Route("GET", "v1/api/import/customobject/design/{id}/image/{name}", q => Image("customobject/" + q["id"], q["name"]));
 
-            // Cloud file storage: upload (multipart "parts", answered with the SHA-256) and download.
+            // Cloud file storage: upload (multipart "parts", stored byte-exact, answered with the SHA-256) and download.
             Program.Route("POST", "v2/api/files/cloud/multi/{name}", StoreCloudFile);
             Program.Route("GET", "v2/api/files/cloud/{name}", q => cloudFiles.TryGetValue(q["name"], out var bytes)
                 ? new RawResult { Bytes = bytes, ContentType = "application/octet-stream" }
@@ -61,35 +63,9 @@ namespace SelsaRixApi
             Program.Route("DELETE", "v1/api/viewconfig/{id}", q => { views.Remove(FindView(q["id"])); return null; });
         }
 
-        /// <summary>
-        /// The parts of a multipart body, found by the boundary on its first line: name, file name and
-        /// content (the body arrives as UTF-8 text, so binary content keeps only its valid UTF-8).
-        /// </summary>
-        static List<Tuple<string, string, byte[]>> Parts(Req q)
-        {
-            var body = q.Body ?? string.Empty;
-            var boundary = body.Split(new[] { "\r\n" }, 2, StringSplitOptions.None)[0];
-            if (!boundary.StartsWith("--"))
-                throw new ApiError(400, "bad_request", "A multipart body is expected.");
-
-            var parts = new List<Tuple<string, string, byte[]>>();
-            foreach (var part in body.Split(new[] { boundary }, StringSplitOptions.None).Skip(1))
-            {
-                var split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                if (split < 0) continue;
-                var headers = part.Substring(0, split);
-                var content = part.Substring(split + 4);
-                if (content.EndsWith("\r\n")) content = content.Substring(0, content.Length - 2);
-                string Header(string key) => System.Text.RegularExpressions.Regex.Match(headers, key + "=\"([^\"]*)\"").Groups[1].Value;
-                parts.Add(Tuple.Create(Header("name"), Header("filename"), Encoding.UTF8.GetBytes(content)));
-            }
-
-            return parts;
-        }
-
         static object AddImages(string key, Req q)
         {
-            var files = Parts(q).Where(p => p.Item1 == "file" && p.Item2 != "").ToList();
+            var files = q.Parts().Where(p => p.Item1 == "file" && p.Item2 != "").ToList();
             if (files.Count == 0)
                 throw new ApiError(400, "bad_request", "No image was sent.");
             if (!images.TryGetValue(key, out var stored))
@@ -102,9 +78,12 @@ namespace SelsaRixApi
         static object ListImages(string key) =>
             new JArray((images.TryGetValue(key, out var stored) ? stored : new Dictionary<string, byte[]>()).Select(i => new JObject { ["name"] = i.Key, ["size"] = i.Value.Length }));
 
+        static object Image(string key, string name) => images.TryGetValue(key, out var stored) && stored.TryGetValue(name, out var bytes)
+            ? new RawResult { Bytes = bytes, ContentType = "image/png" } : throw new ApiError(404, "not_found", $"No image '{name}'.");
+
         static object StoreCloudFile(Req q)
         {
-            var part = Parts(q).FirstOrDefault(p => p.Item1 == "parts") ?? throw new ApiError(400, "bad_request", "No file was sent.");
+            var part = q.Parts().FirstOrDefault(p => p.Item1 == "parts") ?? throw new ApiError(400, "bad_request", "No file was sent.");
             var name = q["name"];
             var available = StorageSize - cloudFiles.Where(f => f.Key != name).Sum(f => (long)f.Value.Length);
             if (part.Item3.Length > available)
