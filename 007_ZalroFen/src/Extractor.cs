@@ -9,6 +9,7 @@ using SelsaRix.GarmeTia;
 using SelsaRix.Serializer;
 using SelsaRix.Serializer.Model;
 using SelsaRix.UI;
+using SelsaRix.UI.WPF.Dialogs;
 using SelsaRix.Updater;
 using System;
 using System.Collections.Generic;
@@ -79,10 +80,10 @@ namespace ZalroFen
                 // Assemblies may open either a BOM or a catalog and may create a new BOM named
                 // after the file; parts can only open a catalog. Any other entity type does
                 // nothing.
-                if (entity.Type == CADEntityType.Assembly)
+                if (entity.Type == CADEntityType.Structure)
                 {
-                    SelsaRixDocument selectedNode = dashboard.SelectBomOrCatalog(sourceIDs: new List<string> { sourceId }, tabName: "", caption: "Select BOM or Catalog to be opened:",
-                        buttonText: "Ok", allowNewBom: true, defaultNewBomName: Path.GetFileName(entity.FilePath));
+                    SelsaRixDocument selectedNode = dashboard.SelectBomOrCatalog(modelSourceIds: new List<string> { sourceId }, message: "", title: "Select BOM or Catalog to be opened:",
+                        btnTitle: "Ok", enableButton: true, fileName: Path.GetFileName(entity.FilePath));
                     dashboard.NavigateToSelsaRix(selectedNode);
                 }
                 else if (entity.Type == CADEntityType.Part)
@@ -177,7 +178,7 @@ namespace ZalroFen
                 var preview = new ImportPreviewForm(previewInfo, Settings,
                     docCount > 0 ? "Update BOM" : "Create BOM",
                     new LinkProvider(configuration).GetBoMUrl(entity, nxContext));
-                if (preview.ShowDialog() == DialogResult.OK)
+                if (preview.ShowDialog() == true)
                 {
                     // Settings may have been changed from the preview, so the importer gets a
                     // fresh clone of the current configuration instead of the one it was built
@@ -249,7 +250,7 @@ namespace ZalroFen
                 var entity = new ZalroFen.Models.NXEntityCADAdapter(session.Parts.Work);
                 SelsaRix.Updater.Updater updater = UpdaterProvider.GetUpdater(FormUtilities.GetDefaultParentWindowHandle().ToInt64(), entity, new ZalroFen.Models.NXSerializerContext(session) { Configuration = config }, configuration);
                 Updater bomUpdater = new ZalroFen.Updater(configuration, updater);
-                if (entity.Type == CADEntityType.Assembly)
+                if (entity.Type == CADEntityType.Structure)
                 {
                     bomUpdater.UpdateModel(entity);
                 }

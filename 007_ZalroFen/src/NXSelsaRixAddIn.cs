@@ -76,7 +76,7 @@ namespace ZalroFen
                 {
                     // Work-part changes caused by derived-file export are ignored so the ribbon is
                     // not rebuilt mid-export.
-                    if (Importer.DerievedFileExportInProgress)
+                    if (Importer.DerivedFileExportInProgress)
                         return;
 
                     if (session.Parts.Work == null)

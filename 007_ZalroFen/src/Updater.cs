@@ -184,7 +184,7 @@ namespace ZalroFen
             string propertyValue = property.Value;
 
             // handle Yes/No properties
-            if (EBOMPropertyType.YESNO == property.Type)
+            if (EBOMPropertyType.Boolean == property.Type)
             {
                 // Any value other than "true" in any case, including null, becomes "No", so the
                 // empty-value check below never skips a Yes/No property.

@@ -167,8 +167,8 @@ namespace SelsaRix.ConfigurationStore.Models
         {
             string cadSystem = GetCadSystemName(configuration);
             // Per-user roaming folder split by CAD system, e.g. ...\AppData\Roaming\SelsaRix\NX.
-            string folder = string.Format("{0}\\SelsaRix\\{1}", Environment.GetFolderPath(
-                Environment.SpecialFolder.ApplicationData), cadSystem);
+            string folder = Path.Combine(Environment.GetFolderPath(
+                Environment.SpecialFolder.ApplicationData), "SelsaRix", cadSystem);
 
             return folder;
         }

@@ -98,6 +98,8 @@ namespace SelsaRix.Importer
             try
             {
                 var pluginInfo = _pluginInfo ?? new SelsaRixWebService(string.Empty, string.Empty, _apiUrl).GetPluginInfo(_productName);
+                if (string.IsNullOrEmpty(pluginInfo?.DownloadLink))
+                    throw new InvalidOperationException("SelsaRix offers no package to download.");
                 // The link may be given relative to the API address.
                 var link = new Uri(new Uri(_apiUrl), pluginInfo.DownloadLink);
 

@@ -14,7 +14,7 @@ namespace ZalroFen.Exporters
         /// <summary>
         /// The base is given no path; the file is produced on demand by CreateFileInternaly.
         /// </summary>
-        public NXDrawingDWGExporter(Session session, Part part):base(null, CADReferenceDataType.DWGDrawingFile, true)
+        public NXDrawingDWGExporter(Session session, Part part):base(null, CADReferenceDataType.DwgDrawing, true)
         {
             this.session = session;
             this.part = part;

@@ -13,7 +13,7 @@ namespace ZalroFen.Exporters
         private readonly Part part;
         private bool needDraftingAppExit;
 
-        public NXDrawingPDFExporter(Session session, Part part):base(null, CADReferenceDataType.DrawingPDF, true)
+        public NXDrawingPDFExporter(Session session, Part part):base(null, CADReferenceDataType.DrawingFile, true)
         {
             this.part = part;
             this.session = session;

@@ -10,7 +10,7 @@ namespace ZalroFen.Exporters
         private readonly Session session;
         private readonly Part part;
 
-        public NXModelPDFAdapter(Session session, Part part):base(null, CADReferenceDataType.PDF, true)
+        public NXModelPDFAdapter(Session session, Part part):base(null, CADReferenceDataType.FullView, true)
         {
             // The name has its extension replaced, e.g. "bracket.prt" gives "bracket.pdf".
             this.Name = System.IO.Path.GetFileName(System.IO.Path.ChangeExtension(part.FullPath, "pdf"));

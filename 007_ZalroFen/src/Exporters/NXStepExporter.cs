@@ -11,10 +11,10 @@ namespace ZalroFen.Exporters
         private readonly Part part;
         private readonly StepCreator.ExportAsOption stepOption;
 
-        public NXStepExporter(Session session, Part part, StepCreator.ExportAsOption stepOption,CADEntityType type) : base(null, CADReferenceDataType.StepFile, true)
+        public NXStepExporter(Session session, Part part, StepCreator.ExportAsOption stepOption,CADEntityType type) : base(null, CADReferenceDataType.StepCAD, true)
         {
             // Tells the service whether the STEP file holds an assembly or a single part.
-            CADFileDataType = type == CADEntityType.Structure ? CADDataType.Asm : CADDataType.Prt;
+            CADFileDataType = type == CADEntityType.Structure ? CADDataType.ComplexFile : CADDataType.SimpleFile;
             this.session = session;
             this.part = part;
             this.stepOption = stepOption;

@@ -16,7 +16,7 @@ namespace ZalroFen.Exporters
         private readonly Part _part;
 
         public NXStlExporter(Session session, Part part, CADEntityType type)
-            : base(null, CADReferenceDataType.URL, true)
+            : base(null, CADReferenceDataType.StlCAD, true)
         {
 
             // Product entities are tagged as x_cgr even though the file written is STL.

@@ -16,7 +16,7 @@ namespace ZalroFen.Exporters
         private readonly Part _part;
 
         public NXThumbnailExporter(Part part, string sourceId)
-            : base(string.Format("{0}.png", sourceId), CADReferenceDataType.RawData, true)
+            : base(string.Format("{0}.png", sourceId), CADReferenceDataType.Image, true)
         {
             _part = part;
         }

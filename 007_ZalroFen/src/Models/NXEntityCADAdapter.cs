@@ -98,8 +98,8 @@ namespace ZalroFen.Models
                 // file when asked to create it.
                 return new List<CADFileReference>
                 {
-                    new CADFileReference(FilePath,CADReferenceDataType.SourceModel,keepFile:false),
-                    new CADFileReference(FilePath,CADReferenceDataType.BomViewer,keepFile:false),
+                    new CADFileReference(FilePath,CADReferenceDataType.NativeCAD,isTemporary:false),
+                    new CADFileReference(FilePath,CADReferenceDataType.BomViewer,isTemporary:false),
                     new NXModelPDFAdapter(Session.GetSession(), part),
                     new NXStepExporter(Session.GetSession(),part,StepCreator.ExportAsOption.Ap214,Type),
                     new NXStlExporter(Session.GetSession(),part,Type),
