@@ -7,7 +7,6 @@ using GalroZo.UI;
 using SelsaRix.ConfigurationStore;
 using SelsaRix.GarmeTia;
 using SelsaRix.UI;
-using Parameter = SelsaRix.GarmeTia.ImportProcess.Serialization.Parameter;
 
 /// <summary>
 /// Command handlers for the host's menu. Each action pairs a GetState_ method that sets the enabled

@@ -73,7 +73,7 @@ namespace GalroZo.Source_Code
 
         public string GetCadToolVersion()
         {
-            var extractorVersion = Utils.GetExtractorVersion();
+            var extractorVersion = SelsaRix.GarmeTia.Utils.GetExtractorVersion();
             var version = new Version(extractorVersion).ToString();
 
             return version;

@@ -80,7 +80,7 @@ namespace GalroZo.Source_Code
         {
             try
             {
-                if (this.addinUpdater.AddinHasUpdates(new Version(Utils.GetExtractorVersion())))
+                if (this.addinUpdater.AddinHasUpdates(new Version(SelsaRix.GarmeTia.Utils.GetExtractorVersion())))
                 {
                     this.addinUpdater.DownloadNewVersion(updaterPath, productName, (int)DataManager.GetMainWindowHandle());
                 }
@@ -95,7 +95,7 @@ namespace GalroZo.Source_Code
         {
             try
             {
-                var extractorVersion = Utils.GetExtractorVersion();
+                var extractorVersion = SelsaRix.GarmeTia.Utils.GetExtractorVersion();
                 var version = new Version(extractorVersion);
 
                 return this.addinUpdater.AddinHasUpdates(version);

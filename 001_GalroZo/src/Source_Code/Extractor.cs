@@ -8,8 +8,6 @@ namespace GalroZo.Source_Code
     using System.Windows;
     using System.Windows.Interop;
 
-    using EDP = Altium.DXP.EngineInterfaces;
-    using DXP = Altium.DXP;
     using GalroZo.UI;
     using SelsaRix.ConfigurationStore;
     using SelsaRix.ConfigurationStore.Enums;
@@ -29,7 +27,6 @@ namespace GalroZo.Source_Code
     using GalroZo.Source_Code.InfoReader;
     using GalroZo.Source_Code.Models;
     using SCH;
-    using SchIntLib = SCHLib.IntegratedLibraryManager;
 
     internal class Extractor
     {
@@ -125,7 +122,7 @@ namespace GalroZo.Source_Code
             if (String.Equals(currentDocType, "DATABASELIB", StringComparison.InvariantCultureIgnoreCase))
             {
                 // Generate part number for DBLib tables
-                IIntegratedLibraryManager intLibManager = Altium.DXP.EngineInterfaces.Utils.LoadIntegratedLibraryManager();
+                IIntegratedLibraryManager intLibManager = EDP.Utils.LoadIntegratedLibraryManager();
                 EDP.IDatabaseLibDocument dbLib = IIntegratedLibraryManagerHelper.GetAvailableDBLibDocAtPath(intLibManager, currentDoc.DM_FullPath());
 
                 // Database must have a connection, otherwise throw error
@@ -575,7 +572,7 @@ namespace GalroZo.Source_Code
             if (doc.DM_DocumentKind() == "DATABASELIB")
             {
                 // Installing choosen library
-                IIntegratedLibraryManager intLibManager = Altium.DXP.EngineInterfaces.Utils.LoadIntegratedLibraryManager();
+                IIntegratedLibraryManager intLibManager = EDP.Utils.LoadIntegratedLibraryManager();
                 EDP.IDatabaseLibDocument dbLib = IIntegratedLibraryManagerHelper.GetAvailableDBLibDocAtPath(intLibManager, doc.DM_FullPath());
 
                 // Database must have a connection, otherwise throw error
@@ -595,7 +592,7 @@ namespace GalroZo.Source_Code
 
                 List<string> selectedTables = (cfg as ConfigurationModelAltium)?.SelectedTables;
                 string selectedDatabase = (cfg as ConfigurationModelAltium)?.SelectedDatabase;
-                dbTables = DbLibTablesView.ShowTableSelectionDialog(doc, cfg, selectedTables, selectedDatabase, allowEmptySelection: false);
+                dbTables = DbLibTablesView.ShowTableSelectionDialog(doc, cfg, selectedTables, selectedDatabase);
 
                 if (dbTables == null) return;
 
@@ -616,7 +613,7 @@ namespace GalroZo.Source_Code
             }
             ShowSavePromptForDirtyFile(doc);
 
-            var preview = new ImportPreviewForm(new AltiumPreviewInfo(() => cfgStore.GetConfiguration(), () => null, 0, null, dbTables: dbTables, catalogName: doc.DM_FileName()),
+            var preview = new ImportPreviewForm(new AltiumPreviewInfo(() => cfgStore.GetConfiguration(), () => null, 0, null, tables: dbTables, databaseName: doc.DM_FileName()),
                 OnShowSettings, "Create/Update", string.Empty);
             new WindowInteropHelper(preview)
             {
@@ -707,7 +704,7 @@ namespace GalroZo.Source_Code
             EDP.IDocument currentDocument = DataManager.GetCurrentDocument();
             if (currentDocument.DM_DocumentKind() == "DATABASELIB")
             {
-                var intLibManager = Altium.DXP.EngineInterfaces.Utils.LoadIntegratedLibraryManager();
+                var intLibManager = EDP.Utils.LoadIntegratedLibraryManager();
                 var dbLib = IIntegratedLibraryManagerHelper.GetAvailableDBLibDocAtPath(intLibManager, currentDocument.DM_FullPath());
                 // The library is installed here and the lookup is tried once more. If that lookup
                 // still returns null, the entity is built with a null dbLib.
@@ -722,7 +719,7 @@ namespace GalroZo.Source_Code
             }
             else if (String.Equals(currentDocument.DM_DocumentKind(), "INTLIBRARY", StringComparison.InvariantCultureIgnoreCase))
             {
-                yield return new AltiumIntLibDocumentEntity(currentDocument, Altium.DXP.EngineInterfaces.Utils.LoadIntegratedLibraryManager());
+                yield return new AltiumIntLibDocumentEntity(currentDocument, EDP.Utils.LoadIntegratedLibraryManager());
             }
             yield return new AltiumDocumentEntity(currentDocument);
         }
@@ -894,7 +891,7 @@ namespace GalroZo.Source_Code
                 LoadConfiguration();
                 // A nullable result. A dialog closed without a true result counts as a failed
                 // login.
-                return form.DialogResult;
+                return form.DialogResult == true;
             }
             finally
             {

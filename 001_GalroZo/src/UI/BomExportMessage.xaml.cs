@@ -7,7 +7,6 @@ using System.Windows.Media;
 using GalroZo.UI.ViewModels;
 using SelsaRix.ConfigurationStore;
 using SelsaRix.ConfigurationStore.Models;
-using SelsaRix.Logger;
 using SelsaRix.UI.WPF.Converters;
 
 namespace GalroZo.UI;

@@ -68,7 +68,7 @@ public partial class DbLibTablesView : Window
         {
             // Any error while fetching the limit, such as a network or parse failure, is swallowed
             // and the fixed fallback of 20000 is used.
-            return Utils.GetInventoryMaxItemsCount(cfg.UrlApi);
+            return SelsaRix.GarmeTia.Utils.GetInventoryMaxItemsCount(cfg.UrlApi);
         }
         catch { }
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using SelsaRix.GarmeTia.Models.BoMStructure.CommonBoMStructure.BoMDocument.Item;
+using static SelsaRix.GarmeTia.Models.BoMStructure.CommonBoMStructure.BoMDocument.Item;
 
 namespace GalroZo.Source_Code.Comparers
 {

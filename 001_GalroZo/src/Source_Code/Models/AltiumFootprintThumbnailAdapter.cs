@@ -13,7 +13,7 @@ namespace GalroZo.Source_Code.Models
     {
         private string _footprint;
         private IComponentImplementation _componentImpl;
-        public AltiumFootprintThumbnailAdapter(IComponent component) : base(filePath: null, referenceType: CADReferenceDataType.Thumbnail, isTemporary: true)
+        public AltiumFootprintThumbnailAdapter(IComponent component) : base(filePath: null, referenceType: CADReferenceDataType.Image, isTemporary: true)
         {
             var implCnt = component.DM_ImplementationCount();
             // Components with no implementation get neither a name nor an implementation, so

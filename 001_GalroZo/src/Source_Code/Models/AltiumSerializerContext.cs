@@ -28,7 +28,7 @@ namespace GalroZo.Source_Code.Models
         {
             // Product version in lower case with the word "version" removed, e.g. "Version 23.1"
             // gives "23.1"; "1.0" when no client is available.
-            AltiumVersion = GlobalVars.Client?.GetProductVersion()?.ToLower()?.Replace("version", string.Empty)?.Trim() ?? "1.0";
+            AltiumVersion = DXP.GlobalVars.Client?.GetProductVersion()?.ToLower()?.Replace("version", string.Empty)?.Trim() ?? "1.0";
         }
 
         public override string SourceProductVersion => AltiumVersion;
