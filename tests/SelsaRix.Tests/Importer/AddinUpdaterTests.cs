@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using SelsaRix.Importer;
 using SelsaRix.Importer.Model;
@@ -17,7 +14,7 @@ namespace SelsaRix.Tests.Importer
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "selsarix-updater-" + Guid.NewGuid().ToString("N"));
         private readonly byte[] package = { 0xD0, 0xCF, 0x11, 0xE0, 1, 2, 3, 4 };
-        private readonly Process server;
+        private readonly ApiReplacement server;
         private readonly string url;
 
         public AddinUpdaterTests()
@@ -25,24 +22,13 @@ namespace SelsaRix.Tests.Importer
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, "package.msi"), package);
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/SelsaRixApi/bin/Debug/net48/SelsaRixApi.exe"));
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {port} --plugin-version 99.1.0.0 --plugin-file \"{Path.Combine(folder, "package.msi")}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            });
-            url = server.StandardOutput.ReadLine();
+            server = new ApiReplacement("--plugin-version", "99.1.0.0", "--plugin-file", Path.Combine(folder, "package.msi"));
+            url = server.Url;
         }
 
         public void Dispose()
         {
-            server.Kill();
-            server.WaitForExit();
+            server.Dispose();
             Directory.Delete(folder, true);
         }
 

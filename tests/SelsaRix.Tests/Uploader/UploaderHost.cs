@@ -29,6 +29,12 @@ namespace SelsaRix.Tests.Uploader
         private static int port;
 
         /// <summary>
+        /// Runs when the test assembly loads, before any test makes the service open its database.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseOwnDatabase() => DBManager.BasePath = Path.Combine(NewFolder(), "SelsaRix");
+
+        /// <summary>
         /// The REST port, read from the service's registry key as the client reads it.
         /// </summary>
         public static int Port
@@ -43,7 +49,6 @@ namespace SelsaRix.Tests.Uploader
                     using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                     using (var key = hklm.CreateSubKey(@"SOFTWARE\SelsaRix\SelsaRixWindowsService"))
                         key.SetValue("SelsaRix_Port", FreePort());
-                    DBManager.BasePath = Path.Combine(NewFolder(), "SelsaRix");
                     UploaderService.Init();
                     RestApiUploaderService.Init();
                     return port = SelsaRix.GarmeTia.Utils.TryReadPortFromRegistry();
@@ -132,5 +137,13 @@ namespace SelsaRix.Tests.Uploader
                 if (condition()) return true;
             return condition();
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }

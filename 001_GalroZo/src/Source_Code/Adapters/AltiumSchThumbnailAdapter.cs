@@ -14,10 +14,14 @@ namespace GalroZo.Source_Code.Adapters
         private readonly string _libraryReference;
         private readonly string _sourceLibraryName;
 
-        public AltiumSchThumbnailAdapter(IComponent component) : base(filePath: null, referenceType: CADReferenceDataType.Image, isTemporary: true)
+        public AltiumSchThumbnailAdapter(IComponent component) : this(component.DM_LibraryReference(), component.DM_SourceLibraryName())
         {
-            _libraryReference = component.DM_LibraryReference();
-            _sourceLibraryName = component.DM_SourceLibraryName();
+        }
+
+        protected AltiumSchThumbnailAdapter(string libraryReference, string sourceLibraryName) : base(filePath: null, referenceType: CADReferenceDataType.Image, isTemporary: true)
+        {
+            _libraryReference = libraryReference;
+            _sourceLibraryName = sourceLibraryName;
 
             // Without a library reference there is nothing to draw; Name stays empty and no file is made.
             if (string.IsNullOrEmpty(_libraryReference))

@@ -247,32 +247,5 @@ namespace SelsaRix.Tests.AddIns.Altium
                 }
             }
         }
-        /// <summary>An API replacement of this test's own, started with the given options.</summary>
-        private sealed class ApiReplacement : IDisposable
-        {
-            private readonly System.Diagnostics.Process process;
-            public readonly string Url;
-
-            public ApiReplacement(params string[] options)
-            {
-                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                listener.Start();
-                var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/SelsaRixApi/bin/Debug/net48/SelsaRixApi.exe"));
-                process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" {port} " + string.Join(" ", options.Select(o => $"\"{o}\"")))
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true
-                });
-                Url = process.StandardOutput.ReadLine();
-            }
-
-            public void Dispose()
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
-        }
     }
 }

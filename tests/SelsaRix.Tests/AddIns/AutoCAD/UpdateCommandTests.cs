@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using SelsaRix.ConfigurationStore;
 using SelsaRix.ConfigurationStore.Models;
 using Xunit;
@@ -20,7 +17,7 @@ namespace SelsaRix.Tests.AddIns.AutoCAD
         private readonly byte[] package = { 0xD0, 0xCF, 0x11, 0xE0, 4, 0, 0, 4 };
         private readonly ConfigurationStore<ConfigurationModelAutoCADElectrical> store = new ConfigurationStore<ConfigurationModelAutoCADElectrical>();
         private readonly string savedConfiguration;
-        private readonly Process server;
+        private readonly ApiReplacement server;
         private readonly ElectricalProject project = new ElectricalProject();
 
         public UpdateCommandTests()
@@ -28,27 +25,17 @@ namespace SelsaRix.Tests.AddIns.AutoCAD
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, "package.msi"), package);
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/SelsaRixApi/bin/Debug/net48/SelsaRixApi.exe"));
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {port} --plugin-version 99.1.0.0 --plugin-file \"{Path.Combine(folder, "package.msi")}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            });
+            server = new ApiReplacement("--plugin-version", "99.1.0.0", "--plugin-file", Path.Combine(folder, "package.msi"));
 
             // The command reads the API address from the add-in's stored configuration.
             savedConfiguration = File.Exists(store.ConfigurationFullFilePath) ? File.ReadAllText(store.ConfigurationFullFilePath) : null;
-            store.GetConfiguration().UrlApi = server.StandardOutput.ReadLine();
+            store.GetConfiguration().UrlApi = server.Url;
             store.SaveConfiguration();
         }
 
         public void Dispose()
         {
-            server.Kill();
-            server.WaitForExit();
+            server.Dispose();
             File.Delete(Path.Combine(store.ConfigurationFolder, "AutoCADElectrical_SelsaRixExtractor_AddIn.msi"));
             if (savedConfiguration != null)
                 File.WriteAllText(store.ConfigurationFullFilePath, savedConfiguration);
