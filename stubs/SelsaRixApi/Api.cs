@@ -348,6 +348,8 @@ namespace SelsaRixApi
                 return id;
             }
 
+            // A catalog's rows carry their thumbnail in an image column ("I") first.
+            if ((string)json["documentType"] == Catalog) Column("Thumbnail", "thumbnail", "I");
             var partNumber = Column("Part Number", "partNumber", "T");
             var quantity = Column("Quantity", "quantity", "N");
             foreach (var item in Flatten(items))

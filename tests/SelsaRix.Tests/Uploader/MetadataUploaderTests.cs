@@ -19,7 +19,7 @@ namespace SelsaRix.Tests.Uploader
             + "\"properties\":[{\"sourcePropertyId\":\"pn\",\"name\":\"Part Number\",\"value\":\"SH-1\",\"type\":\"string\"}],\"items\":[]}]}]}";
 
         [Fact]
-        public void SendData_ImportsBomAndCatalogLinksThemAndSendsTheCatalogFiles()
+        public void SendData_ImportsBomAndCatalogLinksThemSendsTheCatalogFilesAndMakesItsView()
         {
             Assert.NotEqual(0, UploaderHost.Port);
             // The session folder: the locker the Monitor watches, the sources two folders below it.
@@ -29,11 +29,15 @@ namespace SelsaRix.Tests.Uploader
             File.WriteAllText(locker, string.Empty);
             var sourceId = Guid.NewGuid().ToString("N");
             var bom = Path.Combine(sources, "Pump.json");
-            var catalog = Path.Combine(sources, "Pump parts.json");
+            // The catalog's view is made for the catalog named as its file.
+            var catalog = Path.Combine(sources, "Pump parts " + sourceId + ".json");
             File.WriteAllText(bom, Document("bomdocument", "Pump", sourceId));
             File.WriteAllText(catalog, Document("inventorydocument", "Pump parts " + sourceId, sourceId));
 
-            new UploaderService().SendData(UploaderHost.Configuration(),
+            var configuration = UploaderHost.Configuration();
+            configuration.viewsGeneration = true;
+            configuration.viewColumnFilter = "Part Number";
+            new UploaderService().SendData(configuration,
                 new Dictionary<string, UploadFile[]> { [bom] = new UploadFile[0], [catalog] = new[] { UploaderHost.Thumbnail(session), UploaderHost.Drawing(session) } },
                 new Dictionary<string, List<string>> { [bom] = new List<string> { catalog } });
 
@@ -49,6 +53,9 @@ namespace SelsaRix.Tests.Uploader
             Assert.Contains(UploaderHost.Get($"v1/api/graph/document/inventories/{bomItem.id}"), node => (string)node["id"] == catalogItem.id);
             Assert.Equal("PDF File in SelsaRixStorage", (string)UploaderHost.Get($"v1/api/inventory/{catalogItem.id}/filerefs")["p1"].Single()["propertyName"]);
             Assert.Contains(UploaderHost.Get($"v1/api/import/bom/{catalogItem.id}/image"), image => (string)image["name"] == "p1.png");
+            var view = data.Single(item => item.type == DataType.View);
+            Assert.Equal(DataStatus.Completed, view.state);
+            Assert.Contains(UploaderHost.Get("v1/api/viewconfigs/list"), node => (string)node["name"] == view.name);
         }
     }
 }
