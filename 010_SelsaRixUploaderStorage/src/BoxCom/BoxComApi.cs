@@ -22,10 +22,7 @@ namespace SelsaRix.UploaderStorage.BoxCom
         {
         }
 
-        protected override RestRequest InitRequest(string url, Method method = Method.GET)
-        {
-            return BoxComUploadApi.InitBoxRequest(url, method, Token);
-        }
+        protected override string Authorization => "Bearer " + Token;
 
         /// <summary>
         /// The files and folders directly in the folder (up to 1000).

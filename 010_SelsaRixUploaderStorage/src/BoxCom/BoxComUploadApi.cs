@@ -29,21 +29,7 @@ namespace SelsaRix.UploaderStorage.BoxCom
         {
         }
 
-        internal static RestRequest InitBoxRequest(string url, Method method, string token)
-        {
-            var request = new RestRequest(url, method)
-            {
-                RequestFormat = DataFormat.Json
-            };
-            request.AddHeader("Accept", "application/json");
-            request.AddHeader("Authorization", "Bearer " + token);
-            return request;
-        }
-
-        protected override RestRequest InitRequest(string url, Method method = Method.GET)
-        {
-            return InitBoxRequest(url, method, Token);
-        }
+        protected override string Authorization => "Bearer " + Token;
 
         public BoxComItem UploadFile(byte[] content, string fileName, string folderId)
         {

@@ -31,16 +31,7 @@ namespace SelsaRix.UploaderStorage.ForgeOss
             Token = token;
         }
 
-        protected override RestRequest InitRequest(string url, Method method = Method.GET)
-        {
-            var request = new RestRequest(url, method)
-            {
-                RequestFormat = DataFormat.Json
-            };
-            request.AddHeader("Accept", "application/json");
-            request.AddHeader("Authorization", "Bearer " + Token);
-            return request;
-        }
+        protected override string Authorization => "Bearer " + Token;
 
         public bool BucketExists(string bucketKey)
         {

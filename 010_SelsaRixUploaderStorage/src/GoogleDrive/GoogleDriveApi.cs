@@ -28,16 +28,7 @@ namespace SelsaRix.UploaderStorage.GoogleDrive
         {
         }
 
-        protected override RestRequest InitRequest(string url, Method method = Method.GET)
-        {
-            var request = new RestRequest(url, method)
-            {
-                RequestFormat = DataFormat.Json
-            };
-            request.AddHeader("Accept", "application/json");
-            request.AddHeader("Authorization", "Bearer " + Token);
-            return request;
-        }
+        protected override string Authorization => "Bearer " + Token;
 
         /// <summary>
         /// Files (not folders, not trashed) of that name in the folder.

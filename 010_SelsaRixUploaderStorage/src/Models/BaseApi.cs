@@ -64,13 +64,19 @@ namespace SelsaRix.UploaderStorage.Models
                 RequestFormat = DataFormat.Json
             };
             request.AddHeader("Accept", "application/json");
-            if (!string.IsNullOrEmpty(Token))
+            if (!string.IsNullOrEmpty(Authorization))
             {
-                request.AddHeader("Authorization", Token);
+                request.AddHeader("Authorization", Authorization);
             }
 
             return request;
         }
+
+        /// <summary>
+        /// The Authorization header InitRequest sends: the token as it is, or with the scheme a
+        /// service wants in front of it.
+        /// </summary>
+        protected virtual string Authorization => Token;
 
         protected virtual T ExecuteRequest<T>(RestRequest request)
         {

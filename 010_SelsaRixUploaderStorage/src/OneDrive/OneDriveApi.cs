@@ -27,19 +27,7 @@ namespace SelsaRix.UploaderStorage.OneDrive
         {
         }
 
-        /// <summary>
-        /// The token is sent as a bearer token.
-        /// </summary>
-        protected override RestRequest InitRequest(string url, Method method = Method.GET)
-        {
-            var request = new RestRequest(url, method)
-            {
-                RequestFormat = DataFormat.Json
-            };
-            request.AddHeader("Accept", "application/json");
-            request.AddHeader("Authorization", "Bearer " + Token);
-            return request;
-        }
+        protected override string Authorization => "Bearer " + Token;
 
         /// <summary>
         /// The application's own folder; the service creates it on first use.
