@@ -1,31 +1,15 @@
 using System;
-using System.Windows.Input;
 
 namespace SelsaRix.UI.Commands
 {
     /// <summary>
-    /// Parameterless command for view models outside this library (001, 002). The parameter WPF
-    /// passes is ignored.
+    /// The parameterless WPF.Commands.Command under the name the view models outside this library
+    /// (001, 002) use.
     /// </summary>
-    public class CustomCommand : ICommand
+    public class CustomCommand : WPF.Commands.Command
     {
-        private readonly Action execute;
-        private readonly Func<bool> canExecute;
-
-        public event EventHandler CanExecuteChanged
+        public CustomCommand(Action execute, Func<bool> canExecute = null) : base(execute, canExecute)
         {
-            add => CommandManager.RequerySuggested += value;
-            remove => CommandManager.RequerySuggested -= value;
         }
-
-        public CustomCommand(Action execute, Func<bool> canExecute = null)
-        {
-            this.execute = execute;
-            this.canExecute = canExecute;
-        }
-
-        public bool CanExecute(object parameter) => canExecute?.Invoke() ?? true;
-
-        public void Execute(object parameter) => execute?.Invoke();
     }
 }
