@@ -87,7 +87,7 @@ namespace SelsaRix.Tests.Importer
             Assert.Equal(SignedIn(configuration).GetBOMDocuments("TestCAD", root.SourceId).Single().Id, selected.Id);
         }
 
-        private static void ClickLink(Form form, string text)
+        internal static void ClickLink(Form form, string text)
         {
             var link = All(form).OfType<LinkLabel>().FirstOrDefault(l => l.Text == text);
             if (link == null)
@@ -99,7 +99,7 @@ namespace SelsaRix.Tests.Importer
                 .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
         }
 
-        private static IEnumerable<Control> All(Control parent) =>
+        internal static IEnumerable<Control> All(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         [Fact]

@@ -16,6 +16,7 @@ using SelsaRix.Importer.Model;
 using SelsaRix.Serializer.Model;
 using Xunit;
 using ImportJob = SelsaRix.Importer.Importer;
+using SelsaRix.Tests.Importer;
 
 namespace SelsaRix.Tests.AddIns.Altium
 {
@@ -27,13 +28,6 @@ namespace SelsaRix.Tests.AddIns.Altium
     public class AltiumJobTests
     {
         private const string Product = "Altium Designer";
-
-        private static SelsaRixWebService SignedIn(ConfigurationModel configuration)
-        {
-            var api = new SelsaRixWebService(configuration);
-            api.GetToken(true);
-            return api;
-        }
 
         /// <summary>Exports the entities as UIImporter does after the checks; returns the imported documents.</summary>
         private static List<GarmeTia.Models.SelsaRixDocument.SelsaRixDocument> Export(ConfigurationModelAltium configuration, params ICADEntity[] entities)
@@ -60,7 +54,7 @@ namespace SelsaRix.Tests.AddIns.Altium
             var entity = new AltiumAssemblyEntity(configuration, new DocumentInfoReader(design.Main, design.Project));
             Export(configuration, entity);
 
-            var api = SignedIn(configuration);
+            var api = ImporterJobTests.SignedIn(configuration);
             var bom = api.GetBOMDocuments(Product, new AltiumSerializerContext().GetSourceID(entity)).Single();
             var partNumbers = CatalogPartNumbers(api, api.GetInventoriesOfBOM(bom.Id).Single().ItemsId);
             Assert.Contains(design.PartNumber("RES"), partNumbers);
@@ -78,7 +72,7 @@ namespace SelsaRix.Tests.AddIns.Altium
             var imported = Export(configuration, library);
 
             // A row for the library itself (named by its file) and one per component, named by its library reference.
-            var partNumbers = CatalogPartNumbers(SignedIn(configuration), imported.Single().Id);
+            var partNumbers = CatalogPartNumbers(ImporterJobTests.SignedIn(configuration), imported.Single().Id);
             Assert.Equal(new[] { design.Prefix + "Passives" }.Concat(new[] { "RES", "CAP", "LED" }.Select(p => design.Prefix + p)), partNumbers);
 
             // A component's thumbnail, as the importer saves it for the upload, is drawn by the host's schematic library editor.
@@ -97,7 +91,7 @@ namespace SelsaRix.Tests.AddIns.Altium
                 new AltiumDbLibDocumentEntity(design.DbLibDocument, design.DbLib, new[] { "Resistors" }, configuration),
                 new AltiumDocumentEntity(design.DbLibDocument));
 
-            var partNumbers = CatalogPartNumbers(SignedIn(configuration), imported.First().Id);
+            var partNumbers = CatalogPartNumbers(ImporterJobTests.SignedIn(configuration), imported.First().Id);
             Assert.Equal(new[] { design.Prefix + "Parts", design.Prefix + "-DB-R1", design.Prefix + "-DB-R2" }, partNumbers);
         }
 
@@ -113,26 +107,13 @@ namespace SelsaRix.Tests.AddIns.Altium
             var context = new AltiumSerializerContext();
             var documentId = context.GetSourceID(new AltiumDocumentEntity(design.Main));
             var projectId = context.GetSourceID(new ProjectInfoReader(design.Project).GetSourceId(), design.Project.DM_ProjectFullPath());
-            var bomName = SignedIn(configuration).GetBOMDocuments(Product, documentId).Single().Name;
-            var dashboard = new UIDashboard(IntPtr.Zero, GalroZo.Properties.Resources.SourceProductName, configuration, false, (sender, e) => ClickLink((Form)sender, bomName));
+            var bomName = ImporterJobTests.SignedIn(configuration).GetBOMDocuments(Product, documentId).Single().Name;
+            var dashboard = new UIDashboard(IntPtr.Zero, GalroZo.Properties.Resources.SourceProductName, configuration, false, (sender, e) => ImporterJobTests.ClickLink((Form)sender, bomName));
             var selected = dashboard.SelectBomOrCatalog(new List<string> { documentId, projectId }, "", "Select BOM or Catalog to be opened:", "Ok", true, design.Main.DM_FileName());
 
             Assert.Equal(bomName, selected?.Name);
         }
 
-        private static void ClickLink(Form form, string text)
-        {
-            var link = All(form).OfType<LinkLabel>().FirstOrDefault(l => l.Text == text);
-            if (link == null)
-            {
-                form.Close();
-                return;
-            }
-            typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
-        }
-
-        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         /// <summary>
         /// What PnGenerator does with the add-in's writer after its dialogs: each distinct entity not yet in a
@@ -140,7 +121,7 @@ namespace SelsaRix.Tests.AddIns.Altium
         /// </summary>
         private static Dictionary<string, string> Generate(AltiumDesign design, ConfigurationModelAltium configuration, ICADEntity root, SelsaRix.Importer.GeneratePartNumber.IPropertyWriter writer)
         {
-            var api = SignedIn(configuration);
+            var api = ImporterJobTests.SignedIn(configuration);
             var catalog = api.CreateOrPatchCatalogWithPnSetup(new NameValuePair<string>(design.Prefix + " PN", null), GarmeTia.Utils.GetPartNumberSetup(design.Prefix, design.Prefix + " PN"));
             var context = new AltiumSerializerContext { Configuration = configuration };
             var written = new Dictionary<string, string>();

@@ -20,6 +20,7 @@ using Xunit;
 using ImportJob = SelsaRix.Importer.Importer;
 using NXEntityCADAdapter = ZalroFen.Models.NXEntityCADAdapter;
 using NXSerializerContext = ZalroFen.Models.NXSerializerContext;
+using SelsaRix.Tests.Importer;
 
 namespace SelsaRix.Tests.AddIns.NX
 {
@@ -99,13 +100,6 @@ namespace SelsaRix.Tests.AddIns.NX
                 SelsaRixTemplate = new NameValuePair<string>("Default", "tpl-1"),
                 SendThumbnails = true
             };
-        }
-
-        private static SelsaRixWebService SignedIn(ConfigurationModel configuration)
-        {
-            var api = new SelsaRixWebService(configuration);
-            api.GetToken(true);
-            return api;
         }
 
         /// <summary>
@@ -189,7 +183,7 @@ namespace SelsaRix.Tests.AddIns.NX
 
             var importer = Export(configuration, design.Assembly);
 
-            var api = SignedIn(configuration);
+            var api = ImporterJobTests.SignedIn(configuration);
             var bom = api.GetBOMDocuments("Siemens_NX", new NXEntityCADAdapter(design.Assembly).SourceId).Single();
             Assert.Equal(design.PartNumber("Gearbox"), bom.Name);
             var catalogNode = api.GetInventoriesOfBOM(bom.Id).Single();
@@ -220,7 +214,7 @@ namespace SelsaRix.Tests.AddIns.NX
         {
             var design = new NxDesign();
             var configuration = Configuration();
-            var api = SignedIn(configuration);
+            var api = ImporterJobTests.SignedIn(configuration);
             var shelf = api.CreateOrPatchCatalogWithPnSetup(new NameValuePair<string>(design.Prefix + " Shelf", null), GarmeTia.Utils.GetPartNumberSetup(design.Prefix, design.Prefix + " Shelf"));
 
             // SaveItem: the catalog is picked in the dashboard's WinForms selection form.
@@ -241,13 +235,10 @@ namespace SelsaRix.Tests.AddIns.NX
 
         private static void ChooseCatalog(Form form, string catalogName)
         {
-            var combo = All(form).OfType<ComboBox>().First(c => c.Enabled);
+            var combo = ImporterJobTests.All(form).OfType<ComboBox>().First(c => c.Enabled);
             combo.SelectedItem = combo.Items.Cast<NameValuePair<string>>().Single(c => c.Name == catalogName);
-            All(form).OfType<Button>().Single(b => b.DialogResult == DialogResult.OK).PerformClick();
+            ImporterJobTests.All(form).OfType<Button>().Single(b => b.DialogResult == DialogResult.OK).PerformClick();
         }
-
-        private static IEnumerable<Control> All(Control parent) =>
-            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         [Fact]
         public void GeneratedPartNumbersAreWrittenIntoTheUserAttributes()
@@ -256,7 +247,7 @@ namespace SelsaRix.Tests.AddIns.NX
             // the add-in's PropertyWriter as PnGenerator.SetPartNumber sends them.
             var design = new NxDesign();
             var configuration = Configuration();
-            var api = SignedIn(configuration);
+            var api = ImporterJobTests.SignedIn(configuration);
             var catalog = api.CreateOrPatchCatalogWithPnSetup(new NameValuePair<string>(design.Prefix + " PN", null), GarmeTia.Utils.GetPartNumberSetup(design.Prefix, design.Prefix + " PN"));
             var context = new NXSerializerContext(Session) { Configuration = configuration };
             IPropertyWriter writer = new ZalroFen.PropertyWriter();
