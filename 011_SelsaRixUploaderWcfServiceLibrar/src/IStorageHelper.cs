@@ -20,7 +20,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
   {
     public static IStorage CreateStorage(EStorageType storageType, Db.UploadConfiguration configuration, string documentId)
     {
-      // Empty and ForgeOss only need the service login, so they return before the storage token is
+      // SelsaRix and ForgeSelsaRix only need the service login, so they return before the storage token is
       // read; a missing token is fine for them.
       if (EStorageType.SelsaRix == storageType)
       {
@@ -81,7 +81,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
       return storage;
     }
     /// <summary>
-    /// Only ForgeOss storage needs item versions, and only for files that have no StorageId yet;
+    /// Only ForgeSelsaRix storage (ForgeOssStorage) needs item versions, and only for files that have no StorageId yet;
     /// other storages are left unchanged.
     /// </summary>
     public static void SetFiles(this IStorage storage, IEnumerable<Db.UploadFile> fileList)

@@ -81,8 +81,8 @@ namespace SelsaRix.UploaderWcfServiceLibrary
 
         public static bool AddFilesToQueue(IEnumerable<Db.UploadFile> files)
         {
-            // Queue key is storage plus request id, e.g. storage "Link" and request "42" give
-            // "Link_42"; files for an existing key join that context instead of creating a new
+            // Queue key is storage plus request id, e.g. storage "Dropbox" and request "42" give
+            // "Dropbox_42"; files for an existing key join that context instead of creating a new
             // one.
             var filesByRequest = files.GroupBy(f => $"{f.Storage}_{f.RequestId}");
             foreach (var filesRequestGroup in filesByRequest)
@@ -224,7 +224,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
 
         /// <summary>
         /// Reference name comes from the file type, falling back to "PDF" for a .pdf extension and
-        /// "CAD" otherwise; e.g. a Link CAD file gives "3D View", a PDF in other storage gives "PDF
+        /// "CAD" otherwise; e.g. a ForgeSelsaRix CAD file gives "3D View", a PDF in other storage gives "PDF
         /// File in" plus the storage name.
         /// </summary>
         private static string GetSelsaRixReferenceName(Db.UploadFile file)

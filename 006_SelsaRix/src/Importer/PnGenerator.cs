@@ -958,7 +958,7 @@ namespace SelsaRix.Importer
                     {
                         processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(item.Item1.FilePath), AssignedPartNumber = "-", Catalog = new NameValuePair<string>(), IsAssigned = false, Result = PNGenerationResultDialog.Status.SkippedRenamed });
                     }
-                    // When the user declines, renamed items are reported as Renamed and removed,
+                    // When the user declines, renamed items are reported as SkippedRenamed and removed,
                     // so the second pass processes only new or overwritten items.
                     renamedSelsaRixItems = new List<Tuple<ICADEntity, string>>();
                 }
@@ -995,8 +995,8 @@ namespace SelsaRix.Importer
                 if (SetPartNumber(entity, selectedCatalogId, selectedCatalogName, storage, out var generatePartNumber) == false)
                 {
                     // A null part number here means the request threw or returned nothing, and is
-                    // shown as Failed. A non-null value can only be the range-exceeded marker, and
-                    // is shown as Exceeded.
+                    // shown as Error. A non-null value can only be the range-exceeded marker, and
+                    // is shown as PNRangeExceeded.
                     processedItems?.Add(new PNGenerationResultDialog.GridItem() { FileName = Path.GetFileName(entity.FilePath), AssignedPartNumber = "-", Catalog = new NameValuePair<string>() { Name = selectedCatalogName, Value = selectedCatalogId }, IsAssigned = false, Result = (generatePartNumber == null ? PNGenerationResultDialog.Status.Error : PNGenerationResultDialog.Status.PNRangeExceeded) });
                     return new Tuple<bool?, PnGenerationError>(false, new PnGenerationError() { CatalogId = selectedCatalogId, CatalogName = selectedCatalogName, Entity = entity, Storage = storage });
                 }

@@ -51,7 +51,7 @@ namespace ZalroFen.Models
                 preview.Add("Selected storage", model.CloudType.GetDisplayName());
 
                 preview.Add("Send CAD files", model.CloudSendCadFiles);
-                // Any PDF generation type other than CadDisabled is shown as True.
+                // Any PDF generation type other than None is shown as True.
                 preview.Add("Send CAD files as PDF", model.CloudPDFType == EPDFGenerationType.None? "False":"True");
                 preview.Add("Send Drawings as PDF", model.CloudSendDrawingFiles);
 

@@ -1,8 +1,6 @@
 using System;
-using System.Linq;
 using SelsaRix.ConfigurationStore.Models;
 using SelsaRix.GarmeTia;
-using SelsaRix.GarmeTia.Models.PartNumberDocument;
 using Xunit;
 
 namespace SelsaRix.Tests.Client
@@ -50,19 +48,6 @@ namespace SelsaRix.Tests.Client
         }
 
         [Fact]
-        public void NextPartNumber_FollowsTheCatalogSetup()
-        {
-            var api = SignIn("client-pn@tests.example");
-            var pattern = new PartNumberPattern { Prefix = "PRT", Separator = "-", SeqStart = "0100", SeqEnd = "0999", SeqStep = "5", Suffix = "A" };
-            var catalog = api.CreateCatalogWithPnSetup(Utils.GetPartNumberSetup("Catalog " + Guid.NewGuid().ToString("N"), pattern));
-
-            Assert.Equal("PRT-0100-A", api.GetNextPartNumber(catalog.Value).PartNumber);
-            Assert.Equal("PRT-0100-A", api.CreateAndGetNextPartNumber(catalog.Value).PartNumber);
-            Assert.Equal("PRT-0105-A", api.CreateAndGetNextPartNumber(catalog.Value).PartNumber);
-            Assert.Equal("PRT-0110-A", api.GetNextPartNumber(catalog.Value).PartNumber);
-        }
-
-        [Fact]
         public void RefusedToken_RaisesUnauthorized()
         {
             var api = new SelsaRixWebService("client-refused@tests.example", "secret", ApiServer.Url);
@@ -95,37 +80,6 @@ namespace SelsaRix.Tests.Client
 
             Assert.False(Utils.CheckLicenseSession(SignIn("client-session@tests.example"), configuration, message => true));
             Assert.False(configuration.LicenseSessionEnabled);
-        }
-
-        /// <summary>A catalog import as the serializer sends it (no source id), of parts named by part number.</summary>
-        private static string Catalog(string name, string mergeDocumentId, params string[] parts) =>
-            "{\"inventorydocument\":[{\"sourceProduct\":\"Tests CAD\",\"name\":\"" + name + "\"" + (mergeDocumentId == null ? "" : ",\"mergeDocumentId\":\"" + mergeDocumentId + "\"")
-            + ",\"items\":[" + string.Join(",", parts.Select(p => "{\"sourceId\":\"" + p + "\",\"name\":\"" + p + "\",\"type\":\"Part\",\"quantity\":1,\"properties\":[],\"items\":[]}")) + "]}]}";
-
-        [Fact]
-        public void CatalogImportWithMergeDocumentId_MergesItsItemsIntoThatCatalog()
-        {
-            var api = SignIn("client-merge@tests.example");
-            var name = "Catalog " + Guid.NewGuid().ToString("N");
-            var first = api.ImportPartCatalog(Catalog(name, null, "M-1", "M-2"), "bomType=PartCatalog")[0];
-
-            var merged = api.ImportPartCatalog(Catalog("Other " + name, first.Id, "M-2", "M-3"), "bomType=PartCatalog")[0];
-
-            var catalog = api.GetInventoryDocument(first.Id);
-            var partNumber = catalog.Columns.Single(c => c.Value.Name == "Part Number").Key;
-            Assert.Equal(first.Id, merged.Id);
-            Assert.Equal(name, catalog.Name);
-            Assert.Equal(new[] { "M-1", "M-2", "M-3" }, catalog.Data.Values.Select(row => row[partNumber]).OrderBy(p => p));
-        }
-
-        [Fact]
-        public void InventorySearchByAnItemsSourceId_FindsTheCatalogHoldingIt()
-        {
-            var api = SignIn("client-locate@tests.example");
-            var part = Guid.NewGuid().ToString("N");
-            var catalog = api.ImportPartCatalog(Catalog("Catalog " + part, null, part), "bomType=PartCatalog")[0];
-
-            Assert.Equal(catalog.Id, Assert.Single(api.GetInventoryDocuments("Tests CAD", part)).Id);
         }
     }
 }

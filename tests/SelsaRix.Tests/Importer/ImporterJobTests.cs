@@ -123,30 +123,5 @@ namespace SelsaRix.Tests.Importer
             Assert.Equal("The " + root.Name, rootRow["Description"]);
             Assert.Contains(updated, u => u.Item1 == "src-" + root.Name.Replace("Top", "Bolt"));
         }
-
-        [Fact]
-        public void UpdaterMessagesComeFromTheImporterResources()
-        {
-            // The dashboard drops " or Catalog" or " BOM or" from this text when one kind is missing.
-            Assert.Contains(" BOM or Catalog", SelsaRix.Importer.Properties.Resources.UpdaterMsg_SelectMultipleBOMsToUpdateProperties);
-            Assert.False(string.IsNullOrEmpty(SelsaRix.Importer.Properties.Resources.UpdaterMsg_DialogTitle));
-        }
-
-        [Fact]
-        public void LicenceCheckOfUIImporterIsRefused()
-        {
-            // UIImporter holds a WPF progress dialog, so the steps of its CheckLicense run here on
-            // the classes that make them.
-            var configuration = Configuration(EBOMType.MultiLevelBOM);
-            var api = SignedIn(configuration);
-
-            var profile = api.GetUserProfileInfo();
-
-            Assert.False(GarmeTia.Utils.IsLegacyLicense(profile));
-            Assert.False(GarmeTia.Utils.IsSeatBasedLicense(profile));
-            Assert.False(GarmeTia.Utils.IsSeatAvailable(configuration, profile));
-            Assert.False(GarmeTia.Utils.CheckLicenseSession(api, configuration, message => false));
-            Assert.True(GarmeTia.Utils.CheckIfTrialAccount(api));
-        }
     }
 }

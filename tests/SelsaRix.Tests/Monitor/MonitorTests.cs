@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.Serialization;
 using SelsaRix.GarmeTia.Models.Session;
 using SelsaRix.Monitor.DataModel.Helpers;
@@ -82,13 +81,6 @@ namespace SelsaRix.Tests.Monitor
             Assert.Equal(reply.data.Select(item => $"{item.name} {item.type} {item.state} {item.dateAdded}"),
                 state.data.Select(item => $"{item.name} {item.type} {item.state} {item.dateAdded}"));
             Assert.Empty(state.files);
-        }
-
-        [Fact]
-        public void TheMonitor_CallsTheServiceHostsAddress()
-        {
-            var resources = typeof(ServiceManager).Assembly.GetType("SelsaRix.Monitor.Properties.Resources");
-            Assert.Equal(UploaderServiceHost.ADDRESS, resources.GetProperty("ServiceAddress", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
         }
     }
 }

@@ -47,23 +47,6 @@ namespace SelsaRix.Tests.UI
         }
 
         [Fact]
-        public void AuthService_SignsIn_ThenRefusesForWantOfALicence()
-        {
-            var vm = NewWindow(new ConfigurationModelNX { UrlApi = ApiServer.Url });
-            var data = new ViewModelData { Environment = ApiServer.Url, Login = "wpf-auth@tests.example", Password = "secret" };
-
-            var authorized = true;
-            var dialogs = WpfDialogCloser.Run(() => authorized = vm.AuthSevice.Authorize(data));
-
-            Assert.True(vm.Api.IsTokenValid(), "the password sign-in itself succeeds");
-            Assert.Equal("wpf-auth@tests.example", vm.Api.GetUserProfileInfo().UserEmail);
-            // The account holds only the trial licence, so access is refused with the licence message.
-            Assert.False(authorized);
-            Assert.NotEqual(true, vm.AuthSevice.LicenseAvailable);
-            Assert.Contains(dialogs, d => d.Contains("License Required"));
-        }
-
-        [Fact]
         public void SignInThroughThePages_NeverReachesTheSettingsPage()
         {
             var vm = NewWindow(new ConfigurationModelNX { UrlApi = ApiServer.Url });

@@ -13,8 +13,8 @@ namespace SelsaRix.GarmeTia.Models.Session
     }
 
     /// <summary>
-    /// State of one piece of session data. 0..7 are the values the Monitor's service proxy knows;
-    /// the later ones are appended so those values keep their numbers.
+    /// State of one piece of session data. The Monitor's service proxy holds the same values
+    /// with the same numbers.
     /// </summary>
     public enum DataStatus
     {

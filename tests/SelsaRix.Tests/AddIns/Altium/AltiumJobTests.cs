@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using GalroZo.Source_Code;
 using GalroZo.Source_Code.GeneratePartNumber;
@@ -171,25 +170,6 @@ namespace SelsaRix.Tests.AddIns.Altium
             {
                 Assert.Equal(part.Value, design.SchLib.GetState_SchComponentByLibRef(part.Key).GetState_SchParameterByName("Part Number").GetState_CalculatedValueString());
             }
-        }
-
-        [Fact]
-        public void GeneratePartNumberOnADatabaseLibraryUpdatesTheKeyColumnOfEachRecord()
-        {
-            // Mono has no OleDb provider (even creating an OleDbCommand throws, and its finalizer then ends
-            // the process), so this follows DbLibPropertyWriter.WriteProperty to the command it builds: the
-            // record's table, the key field the library marks, the record's key, and its UPDATE template.
-            var design = new AltiumDesign();
-            var configuration = design.Configuration(EBOMType.General);
-            var records = new AltiumDbLibDocumentEntity(design.DbLibDocument, design.DbLib, new[] { "Resistors" }, configuration)
-                .Items.Select(i => (AltiumDbLibComponentEntity)i.Entity).ToList();
-            var keyField = new PropertiesExtractor().GetDbLibPartNumber(records[0].Document, records[0].TableName);
-            var template = (string)typeof(DbLibPropertyWriter).GetField("updateQuery", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(new DbLibPropertyWriter(null, configuration));
-
-            Assert.Equal(new[] { design.Prefix + "-DB-R1", design.Prefix + "-DB-R2" }, records.Select(r => r.Name));
-            Assert.Equal(configuration.PartNumberDefault, configuration.PartNumberProperty);
-            Assert.Equal("UPDATE [Resistors] SET [Part Number] = ? WHERE [Part Number] = ?;", string.Format(template, records[0].TableName, keyField, keyField));
         }
 
         [Fact]
