@@ -2,6 +2,7 @@
 // The endpoints the background uploader (010/011) calls: document thumbnails, the SelsaRix cloud file
 // storage, file references of documents and the view configurations. They keep their own in-memory
 // store and join the route table from this file when the program starts.
+// The thumbnails the client (003) posts itself are served here too.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,6 +35,8 @@ namespace SelsaRixApi
             // Thumbnails of a BOM, catalog or custom-object document (multipart "file" parts, stored byte-exact); GET lists them or answers one by name.
             Program.Route("POST", "v1/api/import/{kind}/{id}/image", q => AddImages(q["kind"] + "/" + q["id"], q));
             Program.Route("POST", "v1/api/import/customobject/design/{id}/image", q => AddImages("customobject/" + q["id"], q));
+            // The client posts them under its import endpoints (v1/api/document|inventory|customobject/import); they go with the same document.
+            Program.Route("POST", "v1/api/{type}/import/{id}/image", q => AddImages((q["type"] == "document" ? "bom" : q["type"]) + "/" + q["id"], q));
             Program.Route("GET", "v1/api/import/{kind}/{id}/image", q => ListImages(q["kind"] + "/" + q["id"]));
             Program.Route("GET", "v1/api/import/customobject/design/{id}/image", q => ListImages("customobject/" + q["id"]));
             Program.Route("GET", "v1/api/import/{kind}/{id}/image/{name}", q => Image(q["kind"] + "/" + q["id"], q["name"]));

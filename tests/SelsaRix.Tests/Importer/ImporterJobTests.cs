@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using SelsaRix.ConfigurationStore;
 using SelsaRix.ConfigurationStore.Enums;
 using SelsaRix.ConfigurationStore.Models;
 using SelsaRix.Dashboard;
 using SelsaRix.GarmeTia;
 using SelsaRix.Importer.Model;
 using SelsaRix.Serializer.Model;
+using SelsaRix.Tests.Uploader;
 using SelsaRix.Updater;
 using Xunit;
 using ImportJob = SelsaRix.Importer.Importer;
@@ -101,6 +103,24 @@ namespace SelsaRix.Tests.Importer
 
         internal static IEnumerable<Control> All(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        [Fact]
+        public void BomExportSendsItsThumbnailsToTheBom()
+        {
+            // Importer<T> signs in with the configuration stored for its CAD system.
+            new ConfigurationStore<ConfigurationModelCreo>().SaveConfiguration(new ConfigurationModelCreo { UrlApi = ApiServer.Url, UserLogin = "importer@tests.example", UserPassword = "secret" });
+            var importer = new SelsaRix.Importer.Importer<ConfigurationModelCreo>((ConfigurationModelCreo _, out IDictionary<string, byte[]> thumbnails) =>
+            {
+                thumbnails = new Dictionary<string, byte[]> { ["Top.png"] = new byte[] { 0x89, 0x50, 0x4E, 0x47 } };
+                var serializer = CadModel.Serialize(EBOMType.MultiLevelBOM, CadModel.TwoLevelAssembly(Guid.NewGuid().ToString("N").Substring(0, 8) + "-"));
+                return serializer.GetJSON(serializer.BoMStructure);
+            }, false);
+
+            Assert.True(importer.Import());
+            // The thumbnails are posted without waiting for the answer.
+            var images = $"v1/api/import/bom/{importer.ImportedIds.Single().Item2}/image";
+            Assert.True(UploaderHost.WaitFor(() => UploaderHost.Get(images).Any(i => (string)i["name"] == "Top.png" && (int)i["size"] == 4), 10));
+        }
 
         [Fact]
         public void UpdaterReadsTheRowsBackByPartNumber()
