@@ -62,11 +62,11 @@ namespace SelsaRixApi
             R("GET", "v1/api/team/settings", q => teamSettings.TryGetValue(q["cadToolName"] ?? "", out var s) ? new JObject { ["settings"] = new JObject { ["SelsaRixConfig"] = s } } : null, false);
             R("PUT", "v1/api/team/settings", SetTeamSettings, false);
             R("POST", "v1/api/team/settings", SetTeamSettings, false);
-            // The one team's record; its members use the team's integration settings once an admin has stored some.
+            // The one team's record; its members use the team's stored integration settings only when the replacement is started with --team-settings-auto-usage true (a team admin's choice).
             R("GET", "v1/api/team/{name}", q => new JObject
             {
                 ["teamName"] = "SelsaRix Team", ["teamId"] = 1, ["_id"] = "team-1", ["createdBy"] = users.FirstOrDefault(),
-                ["data"] = new JObject { ["enableIntegrationSettingsAutoUsage"] = teamSettings.Count > 0 }
+                ["data"] = new JObject { ["enableIntegrationSettingsAutoUsage"] = Program.Options.TeamSettingsAutoUsage }
             }, false);
             R("GET", "v1/api/storage/size", q => new JObject { ["storagesizeused"] = docs.Values.Sum(d => (long)d.Json.ToString(Formatting.None).Length), ["storagesize"] = StorageSize, ["team"] = "SelsaRix Team", ["username"] = q.Login }, false);
             R("GET", "v1/api/templates", q => templates, false);

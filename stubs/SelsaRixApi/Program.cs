@@ -78,7 +78,7 @@ namespace SelsaRixApi
         {
             if (args.Length < 1 || !int.TryParse(args[0], out var port))
             {
-                Console.Error.WriteLine("usage: SelsaRixApi.exe <port> [--plugin-version V] [--plugin-file F] [--plugin-info-file P] [--token-lifetime S]");
+                Console.Error.WriteLine("usage: SelsaRixApi.exe <port> [--plugin-version V] [--plugin-file F] [--plugin-info-file P] [--token-lifetime S] [--team-settings-auto-usage true]");
                 return 2;
             }
 
@@ -90,6 +90,7 @@ namespace SelsaRixApi
                     case "--plugin-file": Options.PluginFile = args[i + 1]; break;
                     case "--plugin-info-file": Options.PluginInfoFile = args[i + 1]; break;
                     case "--token-lifetime": Options.TokenLifetime = int.Parse(args[i + 1]); break;
+                    case "--team-settings-auto-usage": Options.TeamSettingsAutoUsage = bool.Parse(args[i + 1]); break;
                 }
             }
 
@@ -173,6 +174,7 @@ namespace SelsaRixApi
     {
         public string PluginVersion = "1.0.0.0", PluginFile, PluginInfoFile;
         public int TokenLifetime = 3600;
+        public bool TeamSettingsAutoUsage;
     }
 
     /// <summary>

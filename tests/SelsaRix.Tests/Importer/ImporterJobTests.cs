@@ -123,6 +123,41 @@ namespace SelsaRix.Tests.Importer
         }
 
         [Fact]
+        public void TwoPartNumberRunsAndABomExportGoOnForAUserWithNoDefaultCatalog()
+        {
+            using (var server = new ApiReplacement())
+            {
+                var configuration = Configuration(EBOMType.MultiLevelBOM);
+                configuration.UrlApi = server.Url;
+                configuration.SelsaRixCatalog = default(NameValuePair<string>);
+                var api = SignedIn(configuration);
+                var catalog = api.CreateOrPatchCatalogWithPnSetup(new NameValuePair<string>("PN", null), GarmeTia.Utils.GetPartNumberSetup("P", "PN"));
+                var importer = new ImportJob(configuration, new Context(), _ => new ICADEntity[] { CadModel.TwoLevelAssembly() });
+
+                // Each add-in command (ACadExtractor.GeneratePartNumbers, ExportBOM) starts by applying the team's
+                // settings when the team uses them; a part-number run ends by storing the user's as the team's.
+                bool TeamSettingsApplied()
+                {
+                    Assert.True(importer.CheckConnection());
+                    var teamSettings = importer.GetTeamSettings<ConfigurationModel>(configuration.UserLogin, out _);
+                    return teamSettings == null || importer.ApplyTeamSettings(teamSettings, new UIDashboard(IntPtr.Zero, "TestCAD", configuration));
+                }
+                var dialogs = UI.WpfDialogCloser.Run(() =>
+                {
+                    for (var run = 0; run < 2; run++)
+                    {
+                        Assert.True(TeamSettingsApplied());
+                        api.CreateAndGetNextPartNumber(catalog.Value);
+                        GarmeTia.Utils.SaveTeamSettings(api, configuration);
+                    }
+                    Assert.True(TeamSettingsApplied());
+                    Assert.True(importer.Import(), importer.State.Message);
+                });
+                Assert.Empty(dialogs);
+            }
+        }
+
+        [Fact]
         public void UpdaterReadsTheRowsBackByPartNumber()
         {
             var configuration = Configuration(EBOMType.MultiLevelBOM);
