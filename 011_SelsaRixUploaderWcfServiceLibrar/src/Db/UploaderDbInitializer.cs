@@ -52,14 +52,14 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Db
         {
             var db = context.Database;
             int rowNumber = -1;
-            // ExecuteSqlCommand returns -1 for DDL on this provider, so this branch is taken only
-            // if the provider reports a row count.
+            // ExecuteSqlCommand returns 0 for this CREATE on this provider, whether or not the table
+            // was already there, so the CREATE result does not tell a fresh file.
             rowNumber = db.ExecuteSqlCommand($"CREATE TABLE IF NOT EXISTS `__Settings` (`Name` TEXT NOT NULL PRIMARY KEY,`Value` TEXT)");
-            if (-1 != rowNumber)
+            if (-1 != rowNumber && InitVersion(context) == 0)
             {
-                // The Name column is the primary key, so a second insert of "version" would fail.
-                // The CREATE result is the only guard against inserting it twice.
-                db.ExecuteSqlCommand($"INSERT OR IGNORE INTO `__Settings` (`Name`, `Value`) VALUES (@p0, @p1)", SETTING_VERSION, DB_VERSION);
+                // The Name column is the primary key, so a second insert of "version" would fail;
+                // it is inserted only while InitVersion finds no version row.
+                db.ExecuteSqlCommand($"INSERT INTO `__Settings` (`Name`, `Value`) VALUES (@p0, @p1)", SETTING_VERSION, DB_VERSION);
                 Log.Info($"UploaderInitializer.CreateTables. __Settings table has been created. Schema version set to {DB_VERSION}");
             }
            
