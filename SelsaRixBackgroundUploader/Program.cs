@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.ServiceProcess;
 using System.Threading;
+using Microsoft.Win32;
 using SelsaRix.InternalLogger;
 using SelsaRix.UploaderWcfServiceLibrary;
 using SelsaRix.UploaderWcfServiceLibrary.Session;
@@ -42,6 +43,12 @@ namespace SelsaRixBackgroundUploader
             Directory.CreateDirectory(dataFolder);
             Log.Init(Path.Combine(dataFolder, "BackgroundUploader"), 1);
             Log.Info("SelsaRixBackgroundUploader. Starting.");
+            // The service's key, made when missing as the installer would: the REST route publishes its port there.
+            using (var hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            {
+                hklm64.CreateSubKey(@"SOFTWARE\SelsaRix\SelsaRixWindowsService").Close();
+            }
+
             try
             {
                 host = new UploaderServiceHost();
