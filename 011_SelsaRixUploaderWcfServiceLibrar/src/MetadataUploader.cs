@@ -53,7 +53,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                 name = name,
                 displayName = Path.GetFileNameWithoutExtension(name),
                 type = GetDataType(name, configuration, links),
-                state = DataStatus.New,
+                state = File.Exists(name) ? DataStatus.New : DataStatus.Failed,
                 dateAdded = DateTime.Now.Ticks
             }).ToList();
 

@@ -9,7 +9,7 @@ using Xunit;
 namespace SelsaRix.Tests.Uploader
 {
     /// <summary>
-    /// SendData: a metadata session of a BOM and its catalog against the API replacement.
+    /// SendData: metadata sessions (a BOM and its catalog; a BOM and a missing source) against the API replacement.
     /// </summary>
     public class MetadataUploaderTests
     {
@@ -18,15 +18,22 @@ namespace SelsaRix.Tests.Uploader
             + "\"generationParams\":{\"bomType\":\"MultiLevelBOM\"},\"items\":[{\"sourceId\":\"p1\",\"name\":\"Shaft\",\"type\":\"Part\",\"quantity\":2,"
             + "\"properties\":[{\"sourcePropertyId\":\"pn\",\"name\":\"Part Number\",\"value\":\"SH-1\",\"type\":\"string\"}],\"items\":[]}]}]}";
 
+        /// <summary>
+        /// The session folder: the locker the Monitor watches, the sources (returned) two folders below it.
+        /// </summary>
+        private static string Sources(string session, out string locker)
+        {
+            Assert.NotEqual(0, UploaderHost.Port);
+            locker = Path.Combine(session, "locker");
+            File.WriteAllText(locker, string.Empty);
+            return Directory.CreateDirectory(Path.Combine(session, "export", "pump")).FullName;
+        }
+
         [Fact]
         public void SendData_ImportsBomAndCatalogLinksThemSendsTheCatalogFilesAndMakesItsView()
         {
-            Assert.NotEqual(0, UploaderHost.Port);
-            // The session folder: the locker the Monitor watches, the sources two folders below it.
             var session = UploaderHost.NewFolder();
-            var sources = Directory.CreateDirectory(Path.Combine(session, "export", "pump")).FullName;
-            var locker = Path.Combine(session, "locker");
-            File.WriteAllText(locker, string.Empty);
+            var sources = Sources(session, out var locker);
             var sourceId = Guid.NewGuid().ToString("N");
             var bom = Path.Combine(sources, "Pump.json");
             // The catalog's view is made for the catalog named as its file.
@@ -56,6 +63,22 @@ namespace SelsaRix.Tests.Uploader
             var view = data.Single(item => item.type == DataType.View);
             Assert.Equal(DataStatus.Completed, view.state);
             Assert.Contains(UploaderHost.Get("v1/api/viewconfigs/list"), node => (string)node["name"] == view.name);
+        }
+
+        [Fact]
+        public void SendData_AMissingSourceEndsFailedAndTheOthersCompleted()
+        {
+            var sources = Sources(UploaderHost.NewFolder(), out var locker);
+            string bom = Path.Combine(sources, "Pump.json"), missing = Path.Combine(sources, "Gone.json");
+            File.WriteAllText(bom, Document("bomdocument", "Pump", Guid.NewGuid().ToString("N")));
+
+            new UploaderService().SendData(UploaderHost.Configuration(),
+                new Dictionary<string, UploadFile[]> { [bom] = new UploadFile[0], [missing] = new UploadFile[0] }, null);
+
+            Assert.True(UploaderHost.WaitFor(() => !File.Exists(locker), 120));
+            var data = new UploaderService().GetUploads().data;
+            Assert.Equal(DataStatus.Completed, data.Single(item => item.name == bom).state);
+            Assert.Equal(DataStatus.Failed, data.Single(item => item.name == missing).state);
         }
     }
 }
