@@ -117,8 +117,11 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                         uploadQueue.OnFileProcessed += Queue_OnFileProcessed;
                         uploadQueue.OnRequestProcessed += Queue_OnQueueProcessed;
 
+                        // The files go in before the worker can see the context, so it never finds it empty.
+                        uploadQueue.AddRange(filesList);
                         _uploadQueue.Add(uploadQueue);
                         Log.Info($"ServiceWorker.AddFilesToQueue(). New uploading queue({uploadQueue.StorageType}:{uploadQueue.Id}) initialized");
+                        continue;
                     }
 
                     uploadQueue.AddRange(filesList);
