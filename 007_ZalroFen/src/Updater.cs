@@ -78,9 +78,7 @@ namespace ZalroFen
                 // match the part number rather than SourceId.
                 BeforeUpdating(entity, partNumber);
 
-                string sourceId = entity.SourceId;
-
-                updater.UpdateProperties(sourceId);
+                updater.UpdateProperties(partNumber);
             }
             catch (ApplicationException appEx)
             {

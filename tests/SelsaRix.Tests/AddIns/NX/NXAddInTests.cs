@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using NXOpen;
 using NXOpen.Assemblies;
@@ -21,6 +22,9 @@ using ImportJob = SelsaRix.Importer.Importer;
 using NXEntityCADAdapter = ZalroFen.Models.NXEntityCADAdapter;
 using NXSerializerContext = ZalroFen.Models.NXSerializerContext;
 using SelsaRix.Tests.Importer;
+using SelsaRix.Tests.UI;
+using SelsaRix.UI;
+using SelsaRix.Updater;
 
 namespace SelsaRix.Tests.AddIns.NX
 {
@@ -296,6 +300,30 @@ namespace SelsaRix.Tests.AddIns.NX
             Assert.Equal("Housing finish", Attribute(design.Housing, "Finish"));
             // The part number is never written back, even when the template lists it.
             Assert.Equal("renamed in NX", Attribute(design.Housing, "Part Number"));
+        }
+
+        [Fact]
+        public void UpdatePropertiesOnAPartWritesItsCatalogRow()
+        {
+            var design = new NxDesign();
+            var configuration = Configuration();
+            Export(configuration, design.Assembly);
+            SetAttribute(design.Housing, "Description", "changed in NX");
+            configuration.PropertiesTemplate = new List<BOMTemplate> { new BOMTemplate("Update") };
+            configuration.PropertiesTemplate[0].Value.Add("Description");
+            configuration.PropertyTemplate = "Update";
+
+            // Extractor.UpdateProperties on a part: behind its WPF UpdatePropertiesView, the catalog the user
+            // picks is loaded into the PartUIUpdater; its WinForms progress dialog runs the update.
+            var entity = new NXEntityCADAdapter(design.Housing);
+            var updater = (PartUIUpdater)UpdaterProvider.GetUpdater(0, entity, new NXSerializerContext(Session) { Configuration = configuration }, configuration);
+            var api = ImporterJobTests.SignedIn(configuration);
+            typeof(PartUIUpdater).GetField("_inventoryDocument", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(updater, api.GetInventoryDocument(api.GetCatalogListByPartNumber(updater.PartNumber).Single().ItemsId));
+            typeof(SelsaRix.Updater.Updater).GetField("OnBeforeUpdate", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(updater, null);
+            WpfDialogCloser.Run(() => new ZalroFen.Updater(configuration, updater).UpdatePart(entity, updater.PartNumber), typeof(ProgressDialog));
+
+            Assert.Equal("Cast housing", Attribute(design.Housing, "Description"));
         }
     }
 }
