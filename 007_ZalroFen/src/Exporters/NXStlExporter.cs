@@ -19,8 +19,8 @@ namespace ZalroFen.Exporters
             : base(null, CADReferenceDataType.StlCAD, true)
         {
 
-            // Product entities are tagged as x_cgr even though the file written is STL.
-            CADFileDataType = type == CADEntityType.Product ? CADDataType.x_cgr : CADDataType.x_stl;
+            // Tells the importer whether the STL file holds an assembly or a single part.
+            CADFileDataType = type == CADEntityType.Structure ? CADDataType.ComplexFile : CADDataType.SimpleFile;
             this._session = session;
             this._part = part;
             // The name always takes the part's file name with an .stl extension, whatever the

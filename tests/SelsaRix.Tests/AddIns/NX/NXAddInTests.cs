@@ -106,6 +106,16 @@ namespace SelsaRix.Tests.AddIns.NX
             };
         }
 
+        /// <summary>The configuration with a cloud storage, so the importer makes the files its settings ask for.</summary>
+        private static ConfigurationModelNX CloudConfiguration()
+        {
+            var configuration = Configuration();
+            configuration.CloudType = ECloudType.GoogleDrive;
+            configuration.CloudConfiguration = "e30=";
+            configuration.CloudSettingsEnabled = true;
+            return configuration;
+        }
+
         /// <summary>
         /// What ExportBOM does once its preview is confirmed: the importer gets the work part as an
         /// NXEntityCADAdapter (Extractor.DocumentPreparing).
@@ -176,10 +186,7 @@ namespace SelsaRix.Tests.AddIns.NX
         public void AssemblyExportsAsBomWithItsDerivedFiles()
         {
             var design = new NxDesign();
-            var configuration = Configuration();
-            configuration.CloudType = ECloudType.GoogleDrive;
-            configuration.CloudConfiguration = "e30=";
-            configuration.CloudSettingsEnabled = true;
+            var configuration = CloudConfiguration();
             configuration.CloudPDFType = EPDFGenerationType.Pdf3D;
             configuration.CloudSendStepAssemblyFiles = configuration.CloudSendStepPartFiles = true;
             configuration.CloudSendStlAssembliesFiles = configuration.CloudSendStlPartFiles = true;
@@ -211,6 +218,20 @@ namespace SelsaRix.Tests.AddIns.NX
                 }
             }
             Assert.False(File.Exists(Path.Combine(importer.AppDataFolder, design.Prefix + "Spare.stp")));
+        }
+
+        [Fact]
+        public void StlFilesFollowTheAssemblyAndPartSettings()
+        {
+            var design = new NxDesign();
+            var configuration = CloudConfiguration();
+            // STL files for assemblies only: CloudSendStlPartFiles stays off.
+            configuration.CloudSendStlAssembliesFiles = true;
+
+            var importer = Export(configuration, design.Assembly);
+
+            Assert.True(File.Exists(Path.Combine(importer.AppDataFolder, design.Prefix + "Gearbox.stl")));
+            Assert.False(File.Exists(Path.Combine(importer.AppDataFolder, design.Prefix + "Shaft.stl")));
         }
 
         [Fact]
