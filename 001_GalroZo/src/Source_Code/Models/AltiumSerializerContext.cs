@@ -220,8 +220,9 @@ namespace GalroZo.Source_Code.Models
                 }
             }
 
-            //Support three types
-            if (bomType == SelsaRix.ConfigurationStore.Enums.EBOMType.Flat
+            //Support four types; General is the type CreateBOM exports with
+            if (bomType == SelsaRix.ConfigurationStore.Enums.EBOMType.General
+                || bomType == SelsaRix.ConfigurationStore.Enums.EBOMType.Flat
                 || bomType == SelsaRix.ConfigurationStore.Enums.EBOMType.Standard
                 || bomType == SelsaRix.ConfigurationStore.Enums.EBOMType.Package)
             {                

@@ -62,6 +62,24 @@ namespace SelsaRix.Tests.AddIns.Altium
         }
 
         [Fact]
+        public void CreateBomSendsTheBomTemplatesDesignators()
+        {
+            // Import() sets the General type on its configuration; the BOM template asks for the designators.
+            var design = new AltiumDesign();
+            var configuration = design.Configuration(EBOMType.General);
+            configuration.Templates.Add(new BOMTemplate("Bom"));
+            configuration.Templates[1].Value.Add("Designator");
+            configuration.BomTemplate = "Bom";
+            var entity = new AltiumAssemblyEntity(configuration, new DocumentInfoReader(design.Main, design.Project));
+            Export(configuration, entity);
+
+            var api = ImporterJobTests.SignedIn(configuration);
+            var bom = api.GetBOMDocument(api.GetBOMDocuments(Product, new AltiumSerializerContext().GetSourceID(entity)).Single().Id);
+            var designator = bom.Columns.Single(c => c.Value.Name == "Designator").Key;
+            Assert.Equal(new[] { "C1", "R1,R2" }, bom.Data.Values.Where(r => r.ContainsKey(designator)).Select(r => r[designator]).OrderBy(d => d));
+        }
+
+        [Fact]
         public void CreateCatalogFromTheSchematicLibrary()
         {
             // CatalogCreationHandler with a schematic library in focus yields the library document.
