@@ -30,10 +30,22 @@ namespace SelsaRix.Serializer.Model
         Unknown,
         Part,
         Assembly,
-        Structure,
         Product,
-        AltiumDesigner,
         AltiumComponent
+    }
+
+    /// <summary>
+    /// The NX add-in names its assemblies Structure and the Altium one its documents AltiumDesigner:
+    /// both are the core's Assembly. They are not enum members, so an assembly has one name, the one
+    /// the importer sends and compares (Assembly.ToString()).
+    /// </summary>
+    public static class CADEntityTypeNames
+    {
+        extension(CADEntityType)
+        {
+            public static CADEntityType Structure => CADEntityType.Assembly;
+            public static CADEntityType AltiumDesigner => CADEntityType.Assembly;
+        }
     }
 
     /// <summary>

@@ -235,6 +235,19 @@ namespace SelsaRix.Tests.AddIns.NX
         }
 
         [Fact]
+        public void ThePreviewLinksAnExportedAssemblyToItsBom()
+        {
+            // ExportBOM's preview gets its link from LinkProvider.GetBoMUrl with the work part.
+            var design = new NxDesign();
+            var configuration = Configuration();
+            Export(configuration, design.Assembly);
+            var entity = new NXEntityCADAdapter(design.Assembly);
+
+            var bom = ImporterJobTests.SignedIn(configuration).GetBOMDocuments("Siemens_NX", entity.SourceId).Single();
+            Assert.EndsWith("/spreadsheet/bom/" + bom.Id + "?viewMode=multiple", new SelsaRix.Importer.LinkProvider(configuration).GetBoMUrl(entity, new NXSerializerContext(Session)));
+        }
+
+        [Fact]
         public void SaveItemSavesThePartIntoTheChosenCatalog()
         {
             var design = new NxDesign();
