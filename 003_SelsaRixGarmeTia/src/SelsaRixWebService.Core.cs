@@ -75,12 +75,16 @@ namespace SelsaRix.GarmeTia
         }
 
         /// <summary>
-        /// Returns a usable token: the one held, else the one saved for Login, else a renewed one. Only
-        /// with force does it sign in again with Login and Password, which throws APIUnauthorizedException
-        /// when the server refuses them. May return an empty or stale token.
+        /// Returns a usable token: with force it first signs in again with Login and Password, which
+        /// throws APIUnauthorizedException when the server refuses them. Else the one held, else the one
+        /// saved for Login, else a renewed one, else it signs in with Login and Password; a refused
+        /// sign-in is logged. May return an empty or stale token.
         /// </summary>
         public string GetToken(bool force = false)
         {
+            if (force && !string.IsNullOrEmpty(Login) && !string.IsNullOrEmpty(Password))
+                RequestToken(Login, Password, null);
+
             if (IsTokenValid())
                 return Token;
 
@@ -102,8 +106,15 @@ namespace SelsaRix.GarmeTia
             if (!string.IsNullOrEmpty(RefreshToken) && RefreshAccessToken(BaseURL))
                 return Token;
 
-            if (force && !string.IsNullOrEmpty(Login) && !string.IsNullOrEmpty(Password))
-                RequestToken(Login, Password, null);
+            try
+            {
+                if (!string.IsNullOrEmpty(Login) && !string.IsNullOrEmpty(Password))
+                    RequestToken(Login, Password, null);
+            }
+            catch (APIException ex)
+            {
+                Log.Warn("SelsaRixWebService.GetToken(). Failed to sign in: '{0}'", ex.Message);
+            }
 
             return Token;
         }

@@ -70,6 +70,20 @@ namespace SelsaRix.Tests.UI
         }
 
         [Fact]
+        public void GeneratePartNumberForm_SignsInALoginWithNoSavedToken()
+        {
+            // PnGenerator gives the form a client made from the configuration, holding no token yet.
+            var configuration = new ConfigurationModelNX { UrlApi = ApiServer.Url, UserLogin = "ui-" + Guid.NewGuid().ToString("N") + "@tests.example", UserPassword = "secret" };
+            var api = new SelsaRixWebService(configuration);
+            new GeneratePartNumberForm(configuration, api, "", new List<PartNumberStorage> { PartNumberStorage.PART }, true, "Part Number").Dispose();
+
+            var token = api.Token;
+            Assert.True(api.IsTokenValid());
+            // force signs in again although the client holds a usable token.
+            Assert.NotEqual(token, api.GetToken(true));
+        }
+
+        [Fact]
         public void CatalogSelectionForm_OffersOnlyWritableCatalogsAndUpdatesWhereThePartNumberIs()
         {
             var api = SignIn("ui-catalogs@tests.example");
