@@ -11,13 +11,15 @@ namespace SelsaRix.ConfigurationStore
 {
     /// <summary>
     /// Loads and saves one CAD system's configuration as XML in the user's application-data
-    /// folder, e.g. ...\SelsaRix\NX\configuration.xml. The model is read once and kept, so every
-    /// GetConfiguration call on the same store hands out the same instance.
+    /// folder, e.g. ...\SelsaRix\NX\configuration.xml. The model read is kept, so GetConfiguration
+    /// hands out the same instance until the file changes on disk (another store saved it); then it
+    /// reads the file again.
     /// </summary>
     public class ConfigurationStore<T> where T : ConfigurationModel, new()
     {
         private const string ConfigurationFileName = "configuration.xml";
         private T configuration;
+        private DateTime readTime;
 
         public string ConfigurationFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                                                           "SelsaRix", new T().GetCadSystemName());
@@ -38,8 +40,9 @@ namespace SelsaRix.ConfigurationStore
 
         public T GetConfiguration()
         {
-            if (configuration == null)
+            if (configuration == null || readTime != File.GetLastWriteTimeUtc(ConfigurationFullFilePath))
             {
+                readTime = File.GetLastWriteTimeUtc(ConfigurationFullFilePath);
                 configuration = Load();
             }
             return configuration;
@@ -59,6 +62,7 @@ namespace SelsaRix.ConfigurationStore
             {
                 new XmlSerializer(typeof(T)).Serialize(writer, model);
             }
+            readTime = File.GetLastWriteTimeUtc(ConfigurationFullFilePath);
             return true;
         }
 

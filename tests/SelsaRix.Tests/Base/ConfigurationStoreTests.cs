@@ -26,6 +26,20 @@ namespace SelsaRix.Tests.Base
         }
 
         [Fact]
+        public void AStoreHandsOutWhatAnotherStoreSavedSinceItRead()
+        {
+            // As in NX's export preview: the extractor's store has read the file when the settings
+            // window saves through the add-in's store.
+            var extractorStore = new ConfigurationStore<ConfigurationModelKeyCreator>();
+            Assert.Same(extractorStore.GetConfiguration(), extractorStore.GetConfiguration());
+            var addInStore = new ConfigurationStore<ConfigurationModelKeyCreator>();
+            addInStore.GetConfiguration().UserLogin = System.Guid.NewGuid() + "@example.com";
+            addInStore.SaveConfiguration();
+
+            Assert.Equal(addInStore.UserLogin, extractorStore.UserLogin);
+        }
+
+        [Fact]
         public void ValueUnderAlternativeNameLoadsIntoEveryPropertyNamingIt()
         {
             var store = new ConfigurationStore<ConfigurationModelFusion360>();
