@@ -95,6 +95,14 @@ namespace SelsaRix.UI.Forms
             return;
         }
 
+        private void dataGridView1CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            // .NET's combo cell formats the catalog name its id stands for, Mono's the id itself, so
+            // the name is put in here. FormattedValue, which Save reads, comes through here too.
+            var name = (catalogColumn.DataSource as List<NameValuePair<string>>)?.FirstOrDefault(c => e.ColumnIndex == 1 && c.Value == e.Value as string).Name;
+            if (name != null) { e.Value = name; }
+        }
+
         /// <summary>
         /// Fills the property list, the grid rows and the column data sources from the
         /// configuration. Callers must clear the grid first, or rows are added twice.
@@ -543,7 +551,7 @@ namespace SelsaRix.UI.Forms
             headerCellStyle.SelectionBackColor = System.Drawing.SystemColors.Highlight;
             headerCellStyle.SelectionForeColor = System.Drawing.SystemColors.HighlightText;
             headerCellStyle.WrapMode = DataGridViewTriState.True;
-            this.dataGridView1.DefaultCellStyle = new DataGridViewCellStyle { ForeColor = System.Drawing.Color.Black, BackColor = System.Drawing.Color.White };
+            this.dataGridView1.DefaultCellStyle = new DataGridViewCellStyle(this.dataGridView1.DefaultCellStyle) { ForeColor = System.Drawing.Color.Black, BackColor = System.Drawing.Color.White };
             this.dataGridView1.ColumnHeadersDefaultCellStyle = headerCellStyle;
             this.dataGridView1.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.dataGridView1.Columns.AddRange(new DataGridViewColumn[] {
@@ -562,6 +570,7 @@ namespace SelsaRix.UI.Forms
             this.dataGridView1.CellEnter += new DataGridViewCellEventHandler(this.datagridviewCellEnter);
             this.dataGridView1.CurrentCellDirtyStateChanged += new EventHandler(this.datagridviewCurrentCellDirtyStateChanged);
             this.dataGridView1.DataError += new DataGridViewDataErrorEventHandler(this.dataGridView1DataError);
+            this.dataGridView1.CellFormatting += new DataGridViewCellFormattingEventHandler(this.dataGridView1CellFormatting);
             // 
             // valueColumn
             // 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -111,6 +112,33 @@ namespace SelsaRix.Tests.UI
             Assert.Equal(new[] { "UI holding " + suffix }, update);
             Assert.Equal(new[] { "UI other " + suffix }, add);
             Assert.Equal(other.Value, form.CatalogId);
+        }
+
+        [Fact]
+        public void CategorySelectorForm_PaintsItsRowsAndSavesEachValuesCatalogByName()
+        {
+            var api = SignIn("ui-categories@tests.example");
+            var suffix = Guid.NewGuid().ToString("N");
+            var resistors = NewCatalog(api, "UI resistors " + suffix);
+            var capacitors = NewCatalog(api, "UI capacitors " + suffix);
+            var configuration = new ConfigurationModelAltium
+            {
+                CategoryProperty = "Category", Templates = new List<BOMTemplate>(), CatalogPropertyFilterMapping = new List<List<string>>(),
+                PropertyCatalogMapping = new List<List<string>> { new List<string> { "Resistor", resistors.Value, "" }, new List<string> { "Capacitor", capacitors.Value, "" } }
+            };
+            var form = new CategorySelectorForm(configuration, api, new[] { "Description", "Category" });
+            form.Shown += (s, e) =>
+            {
+                // Painting the rows draws each value and its catalog's name with the grid's cell style.
+                var grid = Find<DataGridView>(form, "dataGridView1");
+                grid.DrawToBitmap(new Bitmap(grid.Width, grid.Height), grid.ClientRectangle);
+                Find<Button>(form, "btnSaveCategories").PerformClick();
+            };
+
+            form.ShowDialog();
+
+            Assert.Equal(new[] { $"Resistor {resistors.Value} {resistors.Name}", $"Capacitor {capacitors.Value} {capacitors.Name}" },
+                configuration.PropertyCatalogMapping.Select(m => string.Join(" ", m)));
         }
 
         [Fact]
