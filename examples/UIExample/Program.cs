@@ -1,6 +1,7 @@
 // Example host of the SelsaRix UI library: opens the WinForms screens that no add-in in this
-// repository opens (CategorySelectorForm, SemanticForm and the BoMSettings panel) on the Altium
-// configuration loaded through ConfigurationStore.
+// repository opens (CategorySelectorForm, SemanticForm, the BoMSettings, ItemNumberControl and
+// StepFormatSelector panels and FolderBrowserControl) on the Altium configuration loaded through
+// ConfigurationStore.
 //
 //   UIExample.exe [--api URL] [--login NAME] [--close-after SECONDS]
 //
@@ -67,16 +68,30 @@ namespace UIExample
 
             Show(new SemanticForm(0, configuration, "Altium", "[SelsaRix]", () => store.SaveConfiguration(configuration)));
 
-            Show(SettingsForm(configuration, api, () => store.SaveConfiguration(configuration)));
+            Show(SettingsForm(new BoMSettings(), configuration, api, () => store.SaveConfiguration(configuration)));
+
+            Show(SettingsForm(new ItemNumberControl(), configuration, api, () => store.SaveConfiguration(configuration)));
+
+            Show(SettingsForm(new StepFormatSelector(), configuration, api, () => store.SaveConfiguration(configuration)));
+
+            // The folder tree opens at the user's folder; each folder chosen is printed.
+            var folders = new FolderBrowserControl { Dock = DockStyle.Fill };
+            folders.SelecttionChanged += (control, path) => Console.WriteLine("Selected folder: " + path);
+            folders.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            var browser = new Form { Text = "[SelsaRix]: Choose a folder", Size = new System.Drawing.Size(400, 500) };
+            browser.Controls.Add(folders);
+            Show(browser);
         }
 
         /// <summary>
-        /// A settings window holding the BoMSettings panel; Save writes the panel back and saves the
+        /// A settings window holding one settings panel; Save writes the panel back and saves the
         /// configuration.
         /// </summary>
-        private static Form SettingsForm(ConfigurationModel configuration, SelsaRixWebService api, Action save)
+        private static Form SettingsForm(BaseControl panel, ConfigurationModel configuration, SelsaRixWebService api, Action save)
         {
-            var panel = new BoMSettings { Configuration = configuration, Api = api, Dock = DockStyle.Fill };
+            panel.Configuration = configuration;
+            panel.Api = api;
+            panel.Dock = DockStyle.Fill;
             panel.setter = newApi => panel.Api = newApi;
             var form = new Form { Text = "[SelsaRix]: Settings", AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
             var btnSave = new Button { Text = "Save", Dock = DockStyle.Bottom };

@@ -148,7 +148,8 @@ namespace SelsaRix.UI.Controls
 
             // Root of the Windows directory, e.g. C:\, in the same form as DriveInfo.Name so the
             // two can be compared.
-            var systemDrivePath = Path.GetPathRoot(Environment.SystemDirectory);
+            // Mono's SystemDirectory is empty, and its root with the separator added is /.
+            var systemDrivePath = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar);
 
             foreach (var drive in drives)
             {
