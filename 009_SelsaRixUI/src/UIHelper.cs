@@ -15,10 +15,11 @@ using SelsaRix.UI.Properties;
 namespace SelsaRix.UI
 {
     /// <summary>
-    /// Messages, questions, cursors and images shared by every add-in. All dialogs are WinForms.
-    /// BitmapToImageSource and GetImageFromBytes are the only members that name WPF types; they are
-    /// kept in their own methods and no field holds a WPF type, so hosts without WPF can use the
-    /// rest of this class.
+    /// Messages, questions, cursors and images shared by every add-in. All dialogs are WinForms but
+    /// the seat licence warning and the File Manager installation. ShowSeatLicenseWarning,
+    /// ShowWorkspaceManagerInstallation, BitmapToImageSource and GetImageFromBytes are the only
+    /// members that name WPF types; they are kept in their own methods and no field holds a WPF
+    /// type, so hosts without WPF can use the rest of this class.
     /// </summary>
     public static class UIHelper
     {
@@ -323,30 +324,29 @@ namespace SelsaRix.UI
         }
 
         /// <summary>
-        /// No seat of this CAD system is assigned to the user. The user can ask the server again
-        /// (Retry) after a seat was assigned, or give up. True only when the server now lists the
-        /// seat in the user's licences.
+        /// No seat of this CAD system is assigned to the user: MissingSeatBasedLicenseWindow, which
+        /// shows a team member the team owner to ask. The user can ask the server again (Refresh)
+        /// after a seat was assigned, or close it. True only when the server now lists the seat in
+        /// the user's licences.
         /// </summary>
         public static bool ShowSeatLicenseWarning(IntPtr owner, SelsaRixWebService api, Profile profile, ConfigurationModel configuration, string message = null, string product = null)
         {
-            product = product ?? configuration.GetCadSystemDisplayName();
-            message = message ?? string.Format(profile != null && profile.TeamOwner ? Resources.msg_seatLicenseOwnerWarning : Resources.msg_seatLicenseUserWarning, product);
-            while (Ask(new WindowWrapper(owner), message, "[SelsaRix]: License Required", "&Retry", "&Cancel", null, MessageBoxIcon.Warning))
+            Func<bool> refresh = () =>
             {
                 try
                 {
-                    if (Utils.TryGetSeat(api, configuration))
-                    {
-                        return true;
-                    }
+                    return Utils.TryGetSeat(api, configuration);
                 }
                 catch (Exception)
                 {
-                    // Asked again below; the user can still cancel.
+                    // The window stays open; the user can refresh again or close it.
+                    return false;
                 }
-            }
-
-            return false;
+            };
+            var window = new WPF.Dialogs.MissingSeatBasedLicenseWindow(product ?? configuration.GetCadSystemDisplayName(), profile,
+                () => api.GetTeammates().First(t => t.IsTeamOwner), api.DownloadProfileImage, refresh, message);
+            new System.Windows.Interop.WindowInteropHelper(window) { Owner = owner };
+            return window.ShowDialog() == true;
         }
 
         /// <summary>
@@ -410,17 +410,28 @@ namespace SelsaRix.UI
 
         /// <summary>
         /// Starts the SelsaRix File (Workspace) Manager with the add-in's configuration file and
-        /// the CAD main window as its parent; tells the user when it is not installed.
+        /// the CAD main window as its parent; when it is not installed, offers its installer.
         /// </summary>
         public static void ShowWorkspaceManager(string configurationPath, long parentWindow)
         {
             if (!Utils.IsWorkspaceManagerInstalled())
             {
-                ShowMessage(new WindowWrapper(new IntPtr(parentWindow)), "SelsaRix File Manager is not installed on this computer.", DefaultCaption, EMessageBoxIcon.Information);
+                ShowWorkspaceManagerInstallation(parentWindow);
                 return;
             }
 
             Utils.SendMessageToWm(Utils.GetWorkspaceManagerInstallLocation(), $"\"{configurationPath}\" {parentWindow}");
+        }
+
+        /// <summary>
+        /// WorkspaceManagerInstallation downloads the File Manager installer into the temporary
+        /// folder and starts it. Apart from ShowWorkspaceManager, whose other path needs no WPF.
+        /// </summary>
+        private static void ShowWorkspaceManagerInstallation(long parentWindow)
+        {
+            var window = new WPF.Dialogs.WorkspaceManagerInstallation(Path.GetTempPath());
+            new System.Windows.Interop.WindowInteropHelper(window) { Owner = new IntPtr(parentWindow) };
+            window.ShowDialog();
         }
 
         /// <summary>
