@@ -40,9 +40,10 @@ namespace SelsaRix.ConfigurationStore
 
         public T GetConfiguration()
         {
-            if (configuration == null || readTime != File.GetLastWriteTimeUtc(ConfigurationFullFilePath))
+            var writeTime = File.GetLastWriteTimeUtc(ConfigurationFullFilePath);
+            if (configuration == null || readTime != writeTime)
             {
-                readTime = File.GetLastWriteTimeUtc(ConfigurationFullFilePath);
+                readTime = writeTime;
                 configuration = Load();
             }
             return configuration;

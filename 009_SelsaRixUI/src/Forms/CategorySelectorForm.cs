@@ -99,7 +99,8 @@ namespace SelsaRix.UI.Forms
         {
             // .NET's combo cell formats the catalog name its id stands for, Mono's the id itself, so
             // the name is put in here. FormattedValue, which Save reads, comes through here too.
-            var name = (catalogColumn.DataSource as List<NameValuePair<string>>)?.FirstOrDefault(c => e.ColumnIndex == 1 && c.Value == e.Value as string).Name;
+            if (e.ColumnIndex != 1) { return; }
+            var name = (catalogColumn.DataSource as List<NameValuePair<string>>)?.FirstOrDefault(c => c.Value == e.Value as string).Name;
             if (name != null) { e.Value = name; }
         }
 
