@@ -80,7 +80,7 @@ namespace ZalroFen
                 // Assemblies may open either a BOM or a catalog and may create a new BOM named
                 // after the file; parts can only open a catalog. Any other entity type does
                 // nothing.
-                if (entity.Type == CADEntityType.Structure)
+                if (entity.Type == CADEntityType.Assembly)
                 {
                     SelsaRixDocument selectedNode = dashboard.SelectBomOrCatalog(modelSourceIds: new List<string> { sourceId }, message: "", title: "Select BOM or Catalog to be opened:",
                         btnTitle: "Ok", enableButton: true, fileName: Path.GetFileName(entity.FilePath));
@@ -250,7 +250,7 @@ namespace ZalroFen
                 var entity = new ZalroFen.Models.NXEntityCADAdapter(session.Parts.Work);
                 SelsaRix.Updater.Updater updater = UpdaterProvider.GetUpdater(FormUtilities.GetDefaultParentWindowHandle().ToInt64(), entity, new ZalroFen.Models.NXSerializerContext(session) { Configuration = config }, configuration);
                 Updater bomUpdater = new ZalroFen.Updater(configuration, updater);
-                if (entity.Type == CADEntityType.Structure)
+                if (entity.Type == CADEntityType.Assembly)
                 {
                     bomUpdater.UpdateModel(entity);
                 }

@@ -146,7 +146,7 @@ namespace ZalroFen
 
 
             // Parts and null entities end the recursion; only structures have children to walk.
-            if (entity.Type != CADEntityType.Structure)
+            if (entity.Type != CADEntityType.Assembly)
             {
                 return;
             }

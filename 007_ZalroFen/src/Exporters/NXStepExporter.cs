@@ -14,7 +14,7 @@ namespace ZalroFen.Exporters
         public NXStepExporter(Session session, Part part, StepCreator.ExportAsOption stepOption,CADEntityType type) : base(null, CADReferenceDataType.StepCAD, true)
         {
             // Tells the service whether the STEP file holds an assembly or a single part.
-            CADFileDataType = type == CADEntityType.Structure ? CADDataType.ComplexFile : CADDataType.SimpleFile;
+            CADFileDataType = type == CADEntityType.Assembly ? CADDataType.ComplexFile : CADDataType.SimpleFile;
             this.session = session;
             this.part = part;
             this.stepOption = stepOption;

@@ -20,7 +20,7 @@ namespace ZalroFen.Exporters
         {
 
             // Tells the importer whether the STL file holds an assembly or a single part.
-            CADFileDataType = type == CADEntityType.Structure ? CADDataType.ComplexFile : CADDataType.SimpleFile;
+            CADFileDataType = type == CADEntityType.Assembly ? CADDataType.ComplexFile : CADDataType.SimpleFile;
             this._session = session;
             this._part = part;
             // The name always takes the part's file name with an .stl extension, whatever the

@@ -56,7 +56,7 @@ namespace ZalroFen.Models
                 // is reported as a Part.
                 if (component == null) { return CADEntityType.Part; }
                 if (component.GetChildren().Length == 0) { return CADEntityType.Part; }
-                return CADEntityType.Structure;
+                return CADEntityType.Assembly;
             }
         }
 

@@ -35,20 +35,6 @@ namespace SelsaRix.Serializer.Model
     }
 
     /// <summary>
-    /// The NX add-in names its assemblies Structure and the Altium one its documents AltiumDesigner:
-    /// both are the core's Assembly. They are not enum members, so an assembly has one name, the one
-    /// the importer sends and compares (Assembly.ToString()).
-    /// </summary>
-    public static class CADEntityTypeNames
-    {
-        extension(CADEntityType)
-        {
-            public static CADEntityType Structure => CADEntityType.Assembly;
-            public static CADEntityType AltiumDesigner => CADEntityType.Assembly;
-        }
-    }
-
-    /// <summary>
     /// One child of an assembly with how many times it is used there.
     /// </summary>
     public class CADEntityInstance

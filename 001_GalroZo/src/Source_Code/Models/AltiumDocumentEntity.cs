@@ -11,7 +11,7 @@ namespace GalroZo.Source_Code.Models
     internal class AltiumDocumentEntity : AbstractAltiumEntity
     {
         private IDocument _document;
-        public override CADEntityType Type => CADEntityType.AltiumDesigner;
+        public override CADEntityType Type => CADEntityType.Assembly;
 
         public AltiumDocumentEntity(IDocument document)
         {

@@ -78,7 +78,7 @@ namespace GalroZo.Source_Code.Models
         protected override string GetPartNumber(ICADEntity curDocument)
         {
             //If project-based with variant, just get properties
-            if (curDocument.Type==CADEntityType.AltiumDesigner && DataManager.CurrentProjectHasVariant())
+            if (curDocument.Type==CADEntityType.Assembly && DataManager.CurrentProjectHasVariant())
             {
                 var variantPN = GetPartNumberForProjectWithVariant(curDocument);
                 if ( !string.IsNullOrEmpty(variantPN))
