@@ -9,20 +9,28 @@ namespace GalroZo.Source_Code
     {
         private readonly Dictionary<string, EDP.IBomParameterDictionary> components;
         private static BomEngineHelper bomEngineHelper = null;
+        private static EDP.IProject cachedProject = null;
 
         public static BomEngineHelper GetBomEngineHelper()
         {
-            if (bomEngineHelper == null)
-            {
-                var currentProject = DataManager.GetCurrentProject();
+            var currentProject = DataManager.GetCurrentProject();
 
+            if (bomEngineHelper == null || !ReferenceEquals(currentProject, cachedProject) || currentProject.DM_NeedsCompile())
+            {
                 if (currentProject.DM_NeedsCompile())
                 {
                     var compileResult = currentProject.DM_Compile();
                     Log.Info("BomEngineHelper.GetBomEngineHelper(). Current project has been complled with status: '{0}'", compileResult);
                 }
 
-                bomEngineHelper = new BomEngineHelper(GetComponentsMap(currentProject));
+                var componentsMap = GetComponentsMap(currentProject);
+                if (componentsMap == null)
+                {
+                    return new BomEngineHelper(new Dictionary<string, EDP.IBomParameterDictionary>());
+                }
+
+                bomEngineHelper = new BomEngineHelper(componentsMap);
+                cachedProject = currentProject;
             }
 
             return bomEngineHelper;
@@ -56,6 +64,7 @@ namespace GalroZo.Source_Code
             catch (Exception ex)
             {
                 Log.Error("BomEngineHelper.GetComponentsMap(). Failed to retrieve properties from BOM Engine. error '{}'", ex.Message);
+                return null;
             }
 
             return resultDictionary;
