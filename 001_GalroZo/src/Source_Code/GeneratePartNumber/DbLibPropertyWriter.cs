@@ -84,9 +84,10 @@ namespace GalroZo.Source_Code.GeneratePartNumber
             catch (System.Exception ex)
             {
                 Error("DbLibPropertyWriter.WriteProperty(). Failed to write property with message: '{0}'", ex.Message);
+                return false;
             }
 
-            // Returns true even after a logged failure, so true does not prove a row changed.
+            // Returns true only when no failure was logged; even then true does not prove a row changed.
             return true;
         }
 
@@ -129,6 +130,7 @@ namespace GalroZo.Source_Code.GeneratePartNumber
             catch (System.Exception ex)
             {
                 Error("DbLibPropertyWriter.WriteProperty(). Failed to write property with message: '{0}'", ex.Message);
+                return false;
             }
 
             return true;
