@@ -205,7 +205,7 @@ namespace GalroZo.Source_Code.Models
                                 prop.Value = string.Join(",", dest);
                             }
                         }
-                        else if (!prop.Value.ToString().Contains(againstProp.Value.ToString()))
+                        else if (!string.Equals(prop.Value.ToString(), againstProp.Value.ToString()) && !prop.Value.ToString().Split(',').Contains(againstProp.Value.ToString()))
                         {
                             prop.Value += "," + againstProp.Value.ToString();
                         }
@@ -307,6 +307,7 @@ namespace GalroZo.Source_Code.Models
 
 
             //Finally, add the parent properties that are not defined yet.
+            propNameSet.UnionWith(propList.Select(p => p.Name));
             if (this._parentProperties != null)
             {
                 foreach (CADProperty property in this._parentProperties)
