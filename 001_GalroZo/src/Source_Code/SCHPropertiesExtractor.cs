@@ -137,7 +137,10 @@ namespace GalroZo.Source_Code
                 {
                     schDocument = server.LoadSchDocumentByPath(docPath);
                 }
-                schDocuments?.Add(schDocument);
+                if (schDocument != null)
+                {
+                    schDocuments.Add(schDocument);
+                }
             }
 
             return schDocuments;
