@@ -8,7 +8,7 @@ namespace GalroZo.Source_Code
 {
     /// <summary>
     /// Properties of a vault component come from both its item and its revision. They are
-    /// identified by the vault GUID alone.
+    /// identified by the vault, item and revision GUIDs together.
     /// </summary>
     class VaultLibrary : IAltiumLibrary
     {
@@ -63,9 +63,9 @@ namespace GalroZo.Source_Code
 
         public string GetId()
         {
-            // Components from different items in the same vault share this id, so the comparer
-            // keeps only the first of them.
-            return vaultGuid;
+            // Components from different items or revisions in the same vault get distinct ids,
+            // so the comparer keeps each of them.
+            return vaultGuid + ":" + itemGuid + ":" + revisionGuid;
         }
     }
 }
