@@ -202,7 +202,7 @@ namespace SelsaRix.GarmeTia.Models.View
         /// <summary>
         /// New templates apply to both document types unless set otherwise.
         /// </summary>
-        [JsonProperty("docTypes")] 
+        [JsonProperty("docTypes", ObjectCreationHandling = ObjectCreationHandling.Replace)] 
         public List<string> DocumentTypes { get; set; } = new List<string> { "BOM", "ITEMS"};
         /// <summary>
         /// Defaults to "w" when the payload omits it.
