@@ -133,11 +133,11 @@ namespace SelsaRix.GarmeTia
                 GetToken();
             if (string.IsNullOrEmpty(Token)) throw new ArgumentNullException("token");
 
-            // The part number is escaped with EscapeUriString, which leaves reserved characters
-            // such as '&', '#' and '?' as they are. A part number containing them changes the
-            // query string. The document id and revision id are inserted without any escaping.
+            // The part number is escaped with EscapeDataString, which also escapes reserved
+            // characters such as '&', '#' and '?', so they stay inside the parameter value.
+            // The document id and revision id are inserted without any escaping.
             string resourceString =
-                "v1/api/document/" + bomDocumentId + "/part/rowdata?partNumber=" + Uri.EscapeUriString(partNumber) + "&token=" + Token;
+                "v1/api/document/" + bomDocumentId + "/part/rowdata?partNumber=" + Uri.EscapeDataString(partNumber) + "&token=" + Token;
             if (!string.IsNullOrEmpty(revisionId))
             {
                 resourceString += "&revisionNumber=" + revisionId;

@@ -37,7 +37,7 @@ namespace SelsaRix.Tests.Client
             var api = SignIn("client-import@tests.example");
             var sourceId = Guid.NewGuid().ToString("N");
             var json = "{\"inventorydocument\":[{\"sourceProduct\":\"Tests CAD\",\"sourceId\":\"" + sourceId + "\",\"name\":\"Pump\",\"configurationName\":\"Default\","
-                       + "\"items\":[{\"sourceId\":\"p1\",\"name\":\"Shaft\",\"type\":\"Part\",\"quantity\":2,\"properties\":[{\"sourcePropertyId\":\"pn\",\"name\":\"Part Number\",\"value\":\"SH-1\",\"type\":\"string\"}],\"items\":[]}]}]}";
+                       + "\"items\":[{\"sourceId\":\"p1\",\"name\":\"Shaft\",\"type\":\"Part\",\"quantity\":2,\"properties\":[{\"sourcePropertyId\":\"pn\",\"name\":\"Part Number\",\"value\":\"SH&1#A\",\"type\":\"string\"}],\"items\":[]}]}]}";
 
             var imported = api.ImportBOM(json, "bomType=MultiLevelBOM");
             var found = api.GetBOMDocuments("Tests CAD", sourceId);
@@ -45,6 +45,8 @@ namespace SelsaRix.Tests.Client
             Assert.Single(found);
             Assert.Equal(imported[0].Id, found[0].Id);
             Assert.Equal("Pump", api.GetBOMDocument(found[0].Id).Name);
+            // Reserved characters in a part number stay inside the query parameter.
+            Assert.Equal(found[0].Id, api.GetRowDataByPartNumber(found[0].Id, "SH&1#A").items.docId);
         }
 
         [Fact]
