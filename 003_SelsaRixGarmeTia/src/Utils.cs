@@ -199,8 +199,8 @@ namespace SelsaRix.GarmeTia
     }
 
     /// <summary>
-    /// A profile without a permission code counts as allowed, and so does "no_access"; only a
-    /// failure to fetch the profile returns false.
+    /// A profile without a permission code counts as allowed; "no_access" or a failure to fetch
+    /// the profile returns false.
     /// </summary>
     public static bool CheckIfAccessAllowed(SelsaRixWebService api)
     {
@@ -213,7 +213,6 @@ namespace SelsaRix.GarmeTia
           return true;
 
         return string.Equals(permissionCode, "w") ||
-               string.Equals(permissionCode, "no_access") ||
                string.Equals(permissionCode, "r") ||
                string.Equals(permissionCode, "v");
       }
@@ -723,9 +722,9 @@ namespace SelsaRix.GarmeTia
         using (var writer = new StreamWriter(stream))
         {
           // The file layout is: access token, expiry, then the refresh token and company id, each
-          // only if present. If there is no refresh token the company id moves up to the third
-          // line, and readers then take it as the refresh token.
-          writer.Write(accessToken + "\n" + expDate + (!string.IsNullOrEmpty(refreshToken) ? "\n" + refreshToken : string.Empty) + (!string.IsNullOrEmpty(companyId) ? "\n" + companyId : string.Empty));
+          // only if present. If there is no refresh token but a company id, the third line is left
+          // empty so the company id stays on the fourth line.
+          writer.Write(accessToken + "\n" + expDate + (!string.IsNullOrEmpty(refreshToken) || !string.IsNullOrEmpty(companyId) ? "\n" + refreshToken : string.Empty) + (!string.IsNullOrEmpty(companyId) ? "\n" + companyId : string.Empty));
         }
       }
       catch (Exception ex)
