@@ -303,44 +303,56 @@ namespace SelsaRix.AutoCADElectrical
             // Without a project, the only entry is the active drawing.
             var allDrawingsInProject = string.IsNullOrEmpty(projectFullFileName) ? new[] { Application.DocumentManager.MdiActiveDocument.Name } : Directory.GetFiles(Path.GetDirectoryName(projectFullFileName), "*.dwg", SearchOption.AllDirectories);
             var databasesList = new List<Database>();
-            if (withProject)
+            bool isPnsDefined;
+            try
             {
-                foreach (var drawing in allDrawingsInProject)
+                if (withProject)
                 {
-                    // The active drawing is already open in the editor, so its live database is
-                    // used instead of reading the file from disk a second time.
-                    if (string.Equals(drawing, Application.DocumentManager.MdiActiveDocument.Name, StringComparison.InvariantCultureIgnoreCase))
+                    foreach (var drawing in allDrawingsInProject)
                     {
-                        databasesList.Add(Application.DocumentManager.MdiActiveDocument.Database);
-                        continue;
+                        // The active drawing is already open in the editor, so its live database is
+                        // used instead of reading the file from disk a second time.
+                        if (string.Equals(drawing, Application.DocumentManager.MdiActiveDocument.Name, StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            databasesList.Add(Application.DocumentManager.MdiActiveDocument.Database);
+                            continue;
+                        }
+                        Database databaseToSend = new Database(false, true);
+                        databasesList.Add(databaseToSend);
+                        // The drawing is opened for reading with sharing allowed, so files already
+                        // open elsewhere can still be read; CloseInput then loads the whole file into
+                        // memory before the later SaveAs over the same path.
+                        databaseToSend.ReadDwgFile(drawing, FileOpenMode.OpenTryForReadShare, false, string.Empty);
+                        databaseToSend.CloseInput(true);
                     }
-                    Database databaseToSend = new Database(false, true);
-                    // The drawing is opened for reading with sharing allowed, so files already
-                    // open elsewhere can still be read; CloseInput then loads the whole file into
-                    // memory before the later SaveAs over the same path.
-                    databaseToSend.ReadDwgFile(drawing, FileOpenMode.OpenTryForReadShare, false, string.Empty);
-                    databaseToSend.CloseInput(true);
-                    databasesList.Add(databaseToSend);
+                }
+
+                ICADEntity acadEntity = new ACadAssemblyEntity(Application.DocumentManager.MdiActiveDocument, withProject, projectFullFileName, databasesList);
+                // Part numbers are written to the database storage only. The result is true when part
+                // numbers were defined, and the configuration is saved only in that case.
+                isPnsDefined = pnGenerator.GeneratePartNumber(acadEntity, new List<PartNumberStorage> { PartNumberStorage.Database }, true);
+
+                if (withProject)
+                {
+                    foreach (var database in databasesList)
+                    {
+                        // Only databases this method read from disk are closed and saved back; the
+                        // active drawing's database belongs to its open document and is left for the
+                        // editor to save.
+                        if (!string.Equals(database.Filename, Application.DocumentManager.MdiActiveDocument.Database.Filename, StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            database.CloseInput(true);
+                            database.SaveAs(database.Filename, DwgVersion.Current);
+                        }
+                    }
                 }
             }
-
-            ICADEntity acadEntity = new ACadAssemblyEntity(Application.DocumentManager.MdiActiveDocument, withProject, projectFullFileName, databasesList);
-            // Part numbers are written to the database storage only. The result is true when part
-            // numbers were defined, and the configuration is saved only in that case.
-            var isPnsDefined = pnGenerator.GeneratePartNumber(acadEntity, new List<PartNumberStorage> { PartNumberStorage.Database }, true);
-
-            if (withProject)
+            finally
             {
                 foreach (var database in databasesList)
                 {
-                    // Only databases this method read from disk are closed and saved back; the
-                    // active drawing's database belongs to its open document and is left for the
-                    // editor to save.
-                    if (!string.Equals(database.Filename, Application.DocumentManager.MdiActiveDocument.Database.Filename, StringComparison.InvariantCultureIgnoreCase))
-                    {
-                        database.CloseInput(true);
-                        database.SaveAs(database.Filename, DwgVersion.Current);
-                    }
+                    if (database != Application.DocumentManager.MdiActiveDocument.Database)
+                        database.Dispose();
                 }
             }
 
