@@ -41,11 +41,11 @@ namespace SelsaRix.AutoCADElectrical
                     properties.Add(uniqueProperty);
                 }
 
-                // The active document's database is in this list too and is disposed here along
-                // with the side databases opened from disk.
+                // The active document's database may be in this list too; it is kept open and
+                // only the side databases opened from disk are disposed here.
                 foreach (Database database in databasesForCurrentProject)
                 {
-                    if (false == database.IsDisposed)
+                    if (false == database.IsDisposed && database != doc.Database)
                     {
                         database.Dispose();
                     }
@@ -263,7 +263,7 @@ namespace SelsaRix.AutoCADElectrical
 
             // Runs after the loop even if it broke early or threw, so every opened database is
             // released.
-            DisposeDatabases(databasesForCurrentProject);
+            DisposeDatabases(databasesForCurrentProject.Where(d => d != Application.DocumentManager.MdiActiveDocument.Database).ToList());
 
             return result;
         }
