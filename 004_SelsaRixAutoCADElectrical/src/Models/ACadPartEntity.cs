@@ -102,8 +102,8 @@ namespace SelsaRix.AutoCADElectrical.Models
                 }
                 else if (otherProperty.Value != null && !property.Name.Equals("Part Number") && !string.IsNullOrWhiteSpace(otherProperty.Value.ToString()))
                 {
-                    // don't try to add property if it already exists in the current property value
-                    if (!property.Value.ToString().Contains(otherProperty.Value.ToString()))
+                    // don't try to add property if it equals the current property value
+                    if (!string.Equals(property.Value.ToString(), otherProperty.Value.ToString()))
                     {
                         // don't try to add property if it already exists in the value of comma separated values
                         string[] values = property.Value.ToString().Split(',');

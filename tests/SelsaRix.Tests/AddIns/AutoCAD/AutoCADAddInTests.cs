@@ -52,6 +52,8 @@ namespace SelsaRix.Tests.AddIns.AutoCAD
             var terminal = Assert.IsType<ACadPartTerminalEntity>(items["X1"].Entity);
             Assert.Equal(2, items["X1"].Quantity);
             Assert.Equal(new[] { "L1", "L2" }, terminal.LinkTerminals.OrderBy(l => l));
+            // A value that is part of the merged text is still a value of its own.
+            Assert.Equal("24V,24V DC", terminal.Properties.Single(p => p.Name == "DESC1").Value);
             Assert.IsNotType<ACadPartTerminalEntity>(items["K1"].Entity);
 
             // H1 has no MFG: no part. A drawing alone has only its own parts, and its custom properties.

@@ -19,7 +19,7 @@ namespace SelsaRix.Tests.AddIns.AutoCAD
     /// What the host holds for a test: a project folder (uniquely named .wdp listing Sheet1 and
     /// Sheet2), Sheet1 open as the active document and the project active.
     /// Parts (tags end in -Id): K1 on both sheets, Q1 on Sheet1, S1 on Sheet2; terminal strip X1 on both sheets with
-    /// links L1, L1 and L2; H1 has a CAT but no MFG, and the last block of Sheet1 has no attributes.
+    /// links L1, L1 and L2 (described 24V DC, 24V and 24V); H1 has a CAT but no MFG, and the last block of Sheet1 has no attributes.
     /// </summary>
     internal sealed class ElectricalProject : IDisposable
     {
@@ -40,7 +40,7 @@ namespace SelsaRix.Tests.AddIns.AutoCAD
                 "PROPERTY\tRevision\tA",
                 $"BLOCK\tTAG1=K1-{Id}\tMFG=ABB\tCAT=AF09\tDESC1=Contactor",
                 $"BLOCK\tTAG1=Q1-{Id}\tMFG=ABB\tCAT=MS116\tPart Number=OLD-{Id}",
-                $"BLOCK\tTAGSTRIP=X1-{Id}\tMFG=PHOENIX\tCAT=UT25\tLINKTERM=L1",
+                $"BLOCK\tTAGSTRIP=X1-{Id}\tMFG=PHOENIX\tCAT=UT25\tLINKTERM=L1\tDESC1=24V DC",
                 $"BLOCK\tTAG1=H1-{Id}\tCAT=LAMP\tDESC2=Pilot lamp",
                 "BLOCK"
             });
@@ -48,8 +48,8 @@ namespace SelsaRix.Tests.AddIns.AutoCAD
             {
                 $"BLOCK\tTAG1=K1-{Id}\tMFG=ABB\tCAT=AF09\tDESC1=Contactor",
                 $"BLOCK\tTAG1=S1-{Id}\tMFG=SCHNEIDER\tCAT=XB4",
-                $"BLOCK\tTAGSTRIP=X1-{Id}\tMFG=PHOENIX\tCAT=UT25\tLINKTERM=L1",
-                $"BLOCK\tTAGSTRIP=X1-{Id}\tMFG=PHOENIX\tCAT=UT25\tLINKTERM=L2"
+                $"BLOCK\tTAGSTRIP=X1-{Id}\tMFG=PHOENIX\tCAT=UT25\tLINKTERM=L1\tDESC1=24V",
+                $"BLOCK\tTAGSTRIP=X1-{Id}\tMFG=PHOENIX\tCAT=UT25\tLINKTERM=L2\tDESC1=24V"
             });
             Document = Application.DocumentManager.Open(Sheet(1));
             ProjectManager.GetInstance().SetActiveProject(Wdp);
