@@ -108,6 +108,7 @@ namespace SelsaRix.Importer
          _configuration = configuration ?? throw new ArgumentException("configuration can not be null");
          _serializerContext = serializerContext ?? throw new ArgumentException("serializerContext can not be null");
          _entityExtractorHandler = extractorHandler ?? throw new ArgumentException("extractorHandler can not be null");
+         _checkDocumentSizeHandler = checkDocumentSizeHandler;
 
          AppDataFolder = ConfigurationHelper.GetAppDataFolder(_configuration);
 
