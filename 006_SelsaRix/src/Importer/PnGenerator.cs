@@ -230,7 +230,7 @@ namespace SelsaRix.Importer
                     {
                         if (advancedModeContext)
                         {
-                            pnGenerationResult = GeneratePartNumbersAdvancedContext(entities, storage, pnFormat);
+                            pnGenerationResult = GeneratePartNumbersAdvancedContext(validEntities, storage, pnFormat);
                         }
                         else
                         {
@@ -1014,6 +1014,10 @@ namespace SelsaRix.Importer
             {
                 var partNumberRetVal = CreateAndGetNextPartNumber(entity, idOfCatalog);
                 generatePartNumber = partNumberRetVal;
+                if (partNumberRetVal == null)
+                {
+                    return false;
+                }
                 // The server reports an exhausted part number range with the literal "-1". That
                 // value is never written to the file.
                 if (string.Equals(partNumberRetVal, "-1"))
@@ -1049,6 +1053,11 @@ namespace SelsaRix.Importer
                 return null;
 
             var partNumber = CreateAndGetNextPartNumber(root, catalogId);
+            if (partNumber == null || string.Equals(partNumber, "-1"))
+            {
+                UI.UIHelper.ShowErrorMessage("Failed to get a part number from the selected catalog. The part number range may have been exceeded.", "Part Number generation failed.", shouldUseMarkdown: false, showInTaskBar: ShowInTaskBar);
+                return null;
+            }
 
             var pnStorageDisplayName = storage.GetDisplayName();
             
