@@ -362,6 +362,7 @@ namespace SelsaRix.Importer
                 // from the failed one.
                 ErrorReporter.ClearEntities();
                 State = new State<StateType>();
+                _retryImport = false;
                 // Perform Import again if user clicks "Retry"
                 DoImportInternal();
             }
