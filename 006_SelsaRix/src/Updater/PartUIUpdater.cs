@@ -404,9 +404,15 @@ namespace SelsaRix.Updater
                 if (propertiesSet.Count > 0)
                 {
                     // The row must have a "Part Number" column, matched ignoring case. If it has
-                    // none, bomProperty is null here. Two rows with the same part number make Add
-                    // throw.
+                    // none, the row is skipped. Only the first row with a given part number is
+                    // kept.
                     BOMProperty bomProperty = propertiesSet.Values.ToList().FirstOrDefault(p => String.Equals(p.Name, "Part Number", StringComparison.InvariantCultureIgnoreCase));
+                    if (bomProperty == null || elementList.ContainsKey(bomProperty.Value))
+                    {
+                        Log.Warn("Updater.ParseDOMDocument(). Skip row without part number or with duplicated part number. bomName:'{0}'. bomId:'{1}'. rowId:'{2}'.",
+                            bomName, bomId, rowId);
+                        continue;
+                    }
                     elementList.Add(bomProperty.Value, propertiesSet.Values.ToList());
 
                     Log.Debug("Updater.ParseDOMDocument(). Property set assign to element. row:'{3}'. bomName:'{0}'. bomId:'{1}'. rowId:'{2}'. type:'{4}'",
