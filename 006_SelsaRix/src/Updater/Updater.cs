@@ -213,6 +213,7 @@ namespace SelsaRix.Updater
             // A new token source is created for every run. It must exist before any ChangeState
             // call other than Canceled.
             _tokenSource = new CancellationTokenSource();
+            State.Type = StateType.Pending;
 
             try
             {
@@ -289,7 +290,7 @@ namespace SelsaRix.Updater
             // The returned cancellation state is checked right after this call, because failures
             // in OnBeforeUpdate do not propagate.
             BeforeUpdate(modelSourceId);
-            if (IsCancellationRequested)
+            if (IsCancellationRequested || StateType.Failed == State.Type)
             {
                 return;
             }
@@ -444,10 +445,16 @@ namespace SelsaRix.Updater
             // Once running, the recursion does not poll the token.
             Task.Factory.StartNew(() =>
                 {
-                    GetSubDocumentsRecursively(documentList, rootBomDocument.Id);
-                    // CompleteAdding is what ends GetConsumingEnumerable below. Without it the
-                    // parsing loop would block forever after the last document.
-                    documentList.CompleteAdding();
+                    try
+                    {
+                        GetSubDocumentsRecursively(documentList, rootBomDocument.Id);
+                    }
+                    finally
+                    {
+                        // CompleteAdding is what ends GetConsumingEnumerable below. Without it the
+                        // parsing loop would block forever after the last document.
+                        documentList.CompleteAdding();
+                    }
                 },
                 _tokenSource.Token);
 
