@@ -1,4 +1,4 @@
-// Plain stand-in of the NXOpen exporters (STEP, STL, PDF) for running the add-in here; not the real host.
+// Plain stand-in of the NXOpen exporters (STEP, STL, DWG, PDF) for running the add-in here; not the real host.
 // Each builder writes a small plain-text output file on Commit.
 using System;
 using System.Collections.Generic;
@@ -11,6 +11,7 @@ namespace NXOpen
     {
         public StepCreator CreateStepCreator() => new StepCreator();
         public STLCreator CreateStlCreator() => new STLCreator();
+        public DxfdwgCreator CreateDxfdwgCreator() => new DxfdwgCreator();
     }
 
     internal static class OutputWriter
@@ -84,6 +85,24 @@ namespace NXOpen
                 lines.Add("endsolid " + body.Name);
             }
             OutputWriter.Write(OutputFile, lines);
+        }
+
+        public void Destroy() { }
+    }
+
+    public class DxfdwgCreator
+    {
+        public enum ExportDataOption { Drawing }
+        public enum OutputFileTypeOption { Dwg }
+
+        public ExportDataOption ExportData { get; set; }
+        public OutputFileTypeOption OutputFileType { get; set; }
+        public string InputFile { get; set; }
+        public string OutputFile { get; set; }
+
+        public void Commit()
+        {
+            OutputWriter.Write(OutputFile, new[] { "plain stand-in " + OutputFileType + " export, " + ExportData + " of " + InputFile });
         }
 
         public void Destroy() { }

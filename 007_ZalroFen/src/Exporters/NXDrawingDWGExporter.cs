@@ -44,9 +44,21 @@ namespace ZalroFen.Exporters
                     // The exit in finally runs only after drafting was entered.
                     needDraftingAppExit = true;
 
-                    // The file is written by saving the part to the given path, while in the
+                    // The file is written by exporting the drawing sheets of the part to the given path, while in the
                     // drafting application.
-                    part.SaveAs(filePath);
+                    DxfdwgCreator dwgCreator = session.DexManager.CreateDxfdwgCreator();
+                    try
+                    {
+                        dwgCreator.ExportData = DxfdwgCreator.ExportDataOption.Drawing;
+                        dwgCreator.OutputFileType = DxfdwgCreator.OutputFileTypeOption.Dwg;
+                        dwgCreator.InputFile = part.FullPath;
+                        dwgCreator.OutputFile = filePath;
+                        dwgCreator.Commit();
+                    }
+                    finally
+                    {
+                        dwgCreator.Destroy();
+                    }
                     return filePath;
                 }
             }

@@ -211,7 +211,7 @@ namespace SelsaRix.Tests.AddIns.NX
                 Assert.Contains("solid " + name + "Body", File.ReadAllText(file + ".stl"));
                 Assert.StartsWith("%PDF", File.ReadAllText(file + ".pdf"));
                 Assert.Contains("% sheet: Sheet 1", File.ReadAllText(file + ".prt.pdf"));
-                Assert.Contains("in drafting: True", File.ReadAllText(file + ".dwg"));
+                Assert.Matches("Dwg export, Drawing of .*" + design.Prefix + name + @"\.prt", File.ReadAllText(file + ".dwg"));
                 using (var thumbnail = new Bitmap(Path.Combine(importer.AppDataFolder, (design.Prefix + name).ToLower() + ".prt_Default.png")))
                 {
                     Assert.Equal(Color.FromArgb(unchecked((int)0xFF0000FF)).ToArgb(), thumbnail.GetPixel(0, 1).ToArgb());
