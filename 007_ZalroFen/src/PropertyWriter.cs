@@ -57,8 +57,9 @@ namespace ZalroFen
             catch (Exception ex)
             {
                 Log.Error("PropertyWriter.WriteProperty(). Failed to write property '{0}' with value '{1}' into '{2}' with message '{3}'", propName, propValue, entity.Name, ex.Message);
+                return false;
             }
-            // Returns true even after a logged exception; only a null native part returns false.
+            // Returns true only when the attribute was written.
             return true;
         }
     }
