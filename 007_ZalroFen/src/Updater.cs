@@ -7,6 +7,7 @@ using SelsaRix.UI;
 using ZalroFen.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace ZalroFen
@@ -227,9 +228,15 @@ namespace ZalroFen
 
             // StringValue property supports only text attributes
             NXOpen.NXObject.AttributeType type = NXOpen.NXObject.AttributeType.String;
-            // An existing attribute keeps its NX type; a new attribute is created as String, since
-            // only StringValue is filled in.
-            if (prop.Type != NXOpen.NXObject.AttributeType.Invalid)
+            // An existing attribute keeps its NX type, with numeric types filled in from the parsed
+            // value; a new attribute, or a numeric value that cannot be parsed, is written as String.
+            int integerValue = 0;
+            double realValue = 0;
+            if (prop.Type == NXOpen.NXObject.AttributeType.Integer
+                ? int.TryParse(propertyValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out integerValue)
+                : prop.Type == NXOpen.NXObject.AttributeType.Real
+                    ? double.TryParse(propertyValue, NumberStyles.Float, CultureInfo.InvariantCulture, out realValue)
+                    : prop.Type != NXOpen.NXObject.AttributeType.Invalid)
             {
                 type = prop.Type;
             }
@@ -238,6 +245,8 @@ namespace ZalroFen
             {
                 Title = propertyName,
                 StringValue = propertyValue,
+                IntegerValue = integerValue,
+                RealValue = realValue,
                 Type = type
             }, NXOpen.Update.Option.Now);
             // A non-null return tells the updater that the value was applied.

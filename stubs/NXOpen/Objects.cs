@@ -45,6 +45,8 @@ namespace NXOpen
         {
             public string Title;
             public string StringValue;
+            public int IntegerValue;
+            public double RealValue;
             public AttributeType Type;
         }
 

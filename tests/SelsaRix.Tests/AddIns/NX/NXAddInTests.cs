@@ -311,7 +311,11 @@ namespace SelsaRix.Tests.AddIns.NX
         {
             var design = new NxDesign();
             var configuration = Configuration();
+            void SetTeeth(int teeth) => design.Shaft.SetUserAttribute(new NXObject.AttributeInformation { Title = "Teeth", StringValue = teeth.ToString(), IntegerValue = teeth, Type = NXObject.AttributeType.Integer }, Update.Option.Now);
+            configuration.Templates[0].Value.Add("Teeth");
+            SetTeeth(20);
             Export(configuration, design.Assembly);
+            SetTeeth(21);
             SetAttribute(design.Assembly, "Description", "changed in NX");
             SetAttribute(design.Shaft, "Finish", "changed in NX");
             SetAttribute(design.Housing, "Finish", "changed in NX");
@@ -320,6 +324,7 @@ namespace SelsaRix.Tests.AddIns.NX
             update.Value.Add("Description");
             update.Value.Add("Finish");
             update.Value.Add("Part Number");
+            update.Value.Add("Teeth");
             configuration.PropertiesTemplate = new List<BOMTemplate> { update };
             configuration.PropertyTemplate = "Update";
 
@@ -332,6 +337,8 @@ namespace SelsaRix.Tests.AddIns.NX
             Assert.Equal("Gearbox assembly", Attribute(design.Assembly, "Description"));
             Assert.Equal("Shaft finish", Attribute(design.Shaft, "Finish"));
             Assert.Equal("Housing finish", Attribute(design.Housing, "Finish"));
+            // An integer attribute gets the row's value as an integer.
+            Assert.Equal(20, design.Shaft.GetUserAttributes().Single(a => a.Title == "Teeth").IntegerValue);
             // The part number is never written back, even when the template lists it.
             Assert.Equal("renamed in NX", Attribute(design.Housing, "Part Number"));
         }
