@@ -267,10 +267,8 @@ namespace SelsaRix.Serializer
             var partNumber = Configuration?.PartNumberProperty ?? SerializerContext.PROPERTY_PARTNUMBER_NAME;
             var partProperty = curDocument.Properties?.SingleOrDefault(prop => string.Equals(prop.Name, partNumber, StringComparison.OrdinalIgnoreCase));
             // This falls back to the standard "Part Number" name only when a custom name is set
-            // and was not found. It assumes Configuration and PartNumberProperty are not null,
-            // even though the line above allows for them. SingleOrDefault throws if two properties
-            // match the name.
-            if (partProperty == null && !Configuration.PartNumberProperty.Equals(Configuration.PartNumberDefault))
+            // and was not found. SingleOrDefault throws if two properties match the name.
+            if (partProperty == null && Configuration?.PartNumberProperty != null && !Configuration.PartNumberProperty.Equals(Configuration.PartNumberDefault))
             {
                 partProperty = curDocument.Properties?.SingleOrDefault(prop => string.Equals(prop.Name, SerializerContext.PROPERTY_PARTNUMBER_NAME, StringComparison.InvariantCultureIgnoreCase));
             }
