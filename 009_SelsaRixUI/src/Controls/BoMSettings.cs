@@ -143,8 +143,8 @@ namespace SelsaRix.UI.Controls
                 return false;
             }
 
-            // This check also runs in SSO mode, where txtUserName is hidden.
-            if (string.IsNullOrWhiteSpace(this.txtUserName.Text))
+            // This check is skipped in SSO mode, where txtUserName is hidden.
+            if (string.IsNullOrWhiteSpace(this.txtUserName.Text) && (!Configuration.SSOSignIn))
             {
                 errMsg = "Username is not set.";
                 errorProvider1.SetError(lblUserName, errMsg);
@@ -165,6 +165,8 @@ namespace SelsaRix.UI.Controls
 
             // A nested call, for instance from a Validated event while the SSO dialog is open,
             // must not start a second SSO sign-in. Every exit path below clears the flag.
+            if (Configuration.SSOSignIn && ssoLoginInProgress)
+                return false;
             if (Configuration.SSOSignIn && !ssoLoginInProgress)
             {
                 ssoLoginInProgress = true;
@@ -353,7 +355,7 @@ namespace SelsaRix.UI.Controls
                             SaveFormData();
                         }
                         LoginChanged?.Invoke();
-                        return true;
+                        return res;
                     }
                     catch (APILicenseException)
                     {
