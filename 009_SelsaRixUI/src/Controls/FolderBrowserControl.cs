@@ -9,6 +9,7 @@ namespace SelsaRix.UI.Controls
     public partial class FolderBrowserControl : UserControl
     {
         string _selectedPath;
+        bool _inGoto;
         public event Action<FolderBrowserControl, string> SelecttionChanged;
 
         public string SelectedPath
@@ -21,7 +22,15 @@ namespace SelsaRix.UI.Controls
                 if (!string.Equals(_selectedPath, value))
                 {
                     _selectedPath = value;
-                    Goto(_selectedPath);
+                    _inGoto = true;
+                    try
+                    {
+                        Goto(_selectedPath);
+                    }
+                    finally
+                    {
+                        _inGoto = false;
+                    }
                     SelecttionChanged?.Invoke(this, _selectedPath);
                 }
             } 
@@ -153,9 +162,13 @@ namespace SelsaRix.UI.Controls
 
             foreach (var drive in drives)
             {
+                if (MyComputerNode.Nodes.ContainsKey(drive.Name))
+                {
+                    continue;
+                }
                 // Labels are read only from ready drives; a drive that is not ready starts with a
                 // null label.
-                string label = drive.IsReady ? string.Format(drive.VolumeLabel) : null;
+                string label = drive.IsReady ? drive.VolumeLabel : null;
                 TreeNode node;
                 try
                 {
@@ -280,8 +293,8 @@ namespace SelsaRix.UI.Controls
 
                 foreach (TreeNode parentNode in parentNodes)
                 {
-                    var parentPath = parentNode.Tag.ToString();
-                    if (path.StartsWith(parentPath))
+                    var parentPath = parentNode.Tag.ToString().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    if ((path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(parentPath, StringComparison.OrdinalIgnoreCase))
                     {
                         ExpandNode(parentNode);
                         treeView.SelectedNode = parentNode;
@@ -302,6 +315,7 @@ namespace SelsaRix.UI.Controls
 
         private void treeView_AfterSelect(object sender, TreeViewEventArgs e)
         {
+            if (_inGoto) { return; }
             // A tag that names no existing directory or file sets SelectedPath to null.
             var path = e.Node.Tag.ToString();
 
