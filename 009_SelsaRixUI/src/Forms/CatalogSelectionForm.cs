@@ -65,7 +65,9 @@ namespace SelsaRix.UI.Forms
                 return null;
             }
 
-            return catalogList.Where(c => c.Permission == 7)
+            var writableCatalogs = catalogList.Where(c => c.Permission == 7).ToList();
+            writableCatalogs.ForEach(c => hashSetUpdateCatalogs.Add(c.Id));
+            return writableCatalogs
                 .Select(c => new NameValuePair<string>(c.Name, c.ItemsId)).OrderBy(c => c.Name).ToList();
         }
 
@@ -202,11 +204,8 @@ namespace SelsaRix.UI.Forms
                 return;
             }
 
-            // Collected before any switch to Add, so the Add list can exclude these catalogs.
-            updateCatalogs.ForEach(c =>
-            {
-                hashSetUpdateCatalogs.Add(c.Value);
-            });
+            // The catalog Ids of these catalogs were collected by GetCatalogsByPartNumber, before
+            // any switch to Add, so the Add list can exclude them.
             cbUpdateInCatalog.DisplayMember = "Name";
             cbUpdateInCatalog.ValueMember = "Value";
             cbUpdateInCatalog.DataSource = updateCatalogs;
