@@ -58,22 +58,22 @@ namespace SelsaRix.UI.Forms
             if (e.ColumnIndex == 1 && e.RowIndex != -1)
             {
                 var current = dataGridView1.EditingControl as ComboBox;
-                var editId = current.SelectedItem;
+                var editId = current?.SelectedItem;
                 // Reassigning DataSource refreshes the list and clears the editing combobox's
                 // selection, so the previous item is read first and restored afterwards.
                 var column = dataGridView1.Columns[e.ColumnIndex] as DataGridViewComboBoxColumn;
                 column.DataSource = GetCatalogs();
-                current.SelectedItem = editId;
+                if (current != null) { current.SelectedItem = editId; }
 
             }
 
             if (e.ColumnIndex == 2 && e.RowIndex != -1)
             {
                 var current = dataGridView1.EditingControl as ComboBox;
-                var editValue = current.SelectedItem;
+                var editValue = current?.SelectedItem;
                 var column = dataGridView1.Columns[e.ColumnIndex] as DataGridViewComboBoxColumn;
                 column.DataSource = GetPropertyFilters();
-                current.SelectedItem = editValue;
+                if (current != null) { current.SelectedItem = editValue; }
 
             }
 
