@@ -440,7 +440,7 @@ namespace SelsaRix.UI.Forms
             {
                 var getCatalogResult = _api.GetCatalogListByParam(true);
 
-                if (catalogs != null)
+                if (getCatalogResult != null)
                 {
                     catalogs.AddRange(getCatalogResult);
                 }
