@@ -269,6 +269,12 @@ namespace SelsaRix.UI.Forms
 
             if (rowList.Count == 0) return;
 
+            if (dataGridView1.SelectedCells.Count == 0)
+            {
+                btnRemoveLine.Enabled = false;
+                return;
+            }
+
             var rowIndexFromSelectedCell = dataGridView1.SelectedCells[0].RowIndex;
 
             if (rowIndexFromSelectedCell < 0 || rowIndexFromSelectedCell == dataGridView1.NewRowIndex)
@@ -346,7 +352,7 @@ namespace SelsaRix.UI.Forms
 
             var newKeyWords = new Dictionary<string, List<string>>();
 
-            foreach (DataGridViewRow row in dataGridView1.Rows)
+            foreach (DataGridViewRow row in collectionOfRows.Union(dataGridView1.Rows.Cast<DataGridViewRow>()))
             {
                 var key = row.Cells[0].Value as string;
 
