@@ -41,14 +41,13 @@ namespace SelsaRix.UploaderStorage.Onshape
 
             if (OnshapeDocumentFilter.Undefined != filter)
             {
-                // The filter is sent as its integer value, while the owner is sent as the enum
-                // itself, which RestSharp formats by name.
+                // The filter is sent as its integer value, and so is the owner below.
                 request.AddParameter("filter", (int)filter);
             }
 
             if (OnshapeOwnerType.Undefined != owner)
             {
-                request.AddParameter("owner", owner);
+                request.AddParameter("owner", (int)owner);
             }
 
             return base.ExecuteRequest<OnshapeDocuments>(request);
