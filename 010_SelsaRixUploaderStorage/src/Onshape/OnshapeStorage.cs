@@ -156,7 +156,8 @@ namespace SelsaRix.UploaderStorage.Onshape
 
             // A newly created document is cached too, so the next upload for this project finds it
             // without searching again.
-            _documentHash.Add(docHashString, document);
+            if (document != null)
+                _documentHash.Add(docHashString, document);
 
             return document;
         }
