@@ -231,10 +231,10 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Models
         /// </summary>
         private SessionState DeriveOverallState()
         {
-            // With no documents, the session counts as completed only if file results exist;
-            // otherwise it stays Processing.
+            // With no documents, the session counts as completed only if file results or
+            // successful uploads exist; otherwise it stays Processing.
             if (_status.Documents == null || _status.Documents.Count == 0)
-                return (_status.Files?.Count > 0) ? SessionState.Completed : SessionState.Processing;
+                return (_status.Files?.Count > 0 || _status.SuccessfulUploadsCount > 0) ? SessionState.Completed : SessionState.Processing;
 
             // Error or SourceVersionChanged count as hard errors only when no file statuses were
             // recorded.
