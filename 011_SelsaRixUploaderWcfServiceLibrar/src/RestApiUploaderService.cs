@@ -91,6 +91,18 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                 }
             }
 
+            if (isAvailable)
+            {
+                foreach (var listener in ipGlobalProperties.GetActiveTcpListeners())
+                {
+                    if (listener.Port == port)
+                    {
+                        isAvailable = false;
+                        break;
+                    }
+                }
+            }
+
             return isAvailable;
         }
 
