@@ -66,13 +66,32 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                             // Waiting lets a cancelled worker leave its current queue before the
                             // token source is replaced, since the worker reads the static
                             // CancellationTokenSource on each pass.
-                            _threadWorker.Wait();
+                            try
+                            {
+                                _threadWorker.Wait();
+                            }
+                            catch (AggregateException e)
+                            {
+                                Log.Error(e, "ServiceWorker.StartUploadingProcess: previous Task ended with an exception. taskId:'{0}'.", _threadWorker.Id);
+                            }
                             _threadWorker.Dispose();
                             Log.Info("ServiceWorker.StartUploadingProcess: Task disposed. taskId:'{0}'.", _threadWorker.Id);
                         }
 
                         CancellationTokenSource = new CancellationTokenSource();
-                        _threadWorker = Task.Factory.StartNew(UploadFiles, CancellationTokenSource.Token);
+                        var workerToken = CancellationTokenSource.Token;
+                        _threadWorker = Task.Factory.StartNew(UploadFiles, workerToken);
+                        _threadWorker.ContinueWith(t =>
+                        {
+                            // Files queued while the worker was leaving its loop get a new worker.
+                            if (t.Status == TaskStatus.RanToCompletion
+                                && _active
+                                && !workerToken.IsCancellationRequested
+                                && _uploadQueue.Any())
+                            {
+                                StartUploadingProcess();
+                            }
+                        });
                         Log.Info("ServiceWorker.StartUploadingProcess: new Task started. id:'{0}'. status:'{1}'", _threadWorker.Id, _threadWorker.Status);
                     }
                 }
@@ -100,7 +119,10 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                 try
                 {
                     UploadContext uploadQueue = null;
-                    uploadQueue = _uploadQueue.FirstOrDefault(c => string.Equals(queueId, c.Id));
+                    lock (_uploadQueue.SyncRoot)
+                    {
+                        uploadQueue = _uploadQueue.FirstOrDefault(c => string.Equals(queueId, c.Id));
+                    }
                     
                     if (uploadQueue == null)
                     {
@@ -158,7 +180,11 @@ namespace SelsaRix.UploaderWcfServiceLibrary
             {
                 // Only contexts not already processing are picked; when all are busy the loop
                 // sleeps 200 ms and polls again rather than exiting.
-                var uploadQueue = _uploadQueue.FirstOrDefault(q => !q.IsActive);
+                UploadContext uploadQueue;
+                lock (_uploadQueue.SyncRoot)
+                {
+                    uploadQueue = _uploadQueue.FirstOrDefault(q => !q.IsActive);
+                }
                 Log.Debug("ServiceWorker.UploadFiles() ANY queue:'{0}'. size:'{1}'.",uploadQueue, _uploadQueue.Count);
                 if (!_active || CancellationTokenSource.IsCancellationRequested)
                 {
@@ -402,10 +428,10 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                     var bomDocumentId = chunk.Item2;
                     var json = JSONSerializaer.Serialize(jsonDataObject);
                     Log.Info("ServiceWorker.SetSelsaRixReferences() bomDocumentId:'{0}'. json: '{1}'", bomDocumentId, json);
-                    // Files are matched back to a chunk by source id or part number, so a file
-                    // sharing either value with another chunk's item can have its status set by
-                    // that chunk too.
-                    var refFiles = files.Where(dbFile => jsonDataObject.items.Any(item => item.sourceId == dbFile.SourceId || item.partNumber == dbFile.PartNumber)).ToList(); ;
+                    // Files are matched back to a chunk by the item's part number, or its source
+                    // id when it has none, so a file sharing that value with another chunk's item
+                    // can have its status set by that chunk too.
+                    var refFiles = files.Where(dbFile => jsonDataObject.items.Any(item => string.IsNullOrEmpty(item.partNumber) ? item.sourceId == dbFile.SourceId : item.partNumber == dbFile.PartNumber)).ToList(); ;
                     try
                     {
                         // Every chunk is sent with the first file's document type, even when
