@@ -202,9 +202,8 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                     }
                 }
 
-                // Path.Combine throws if pathToUploaderBackup is null, which happens when no
-                // UploaderBackup folder was found.
-                string configPath = Path.Combine(pathToUploaderBackup, nameOfFile);
+                // No backup path is built when no UploaderBackup folder was found.
+                string configPath = pathToUploaderBackup == null ? null : Path.Combine(pathToUploaderBackup, nameOfFile);
                 // The backup copy is removed, and the monitor completed, only when every attempted
                 // send succeeded.
                 if (allData && File.Exists(configPath))
