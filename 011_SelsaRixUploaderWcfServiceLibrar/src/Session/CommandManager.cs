@@ -70,8 +70,13 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                     var pusherEvent = JSONSerializaer.Deserialize<PusherDataEvent>(data);
                     var importEvent = JSONSerializaer.Deserialize<ImportEvent>(pusherEvent.Event);
                     // Events are routed by transaction id to the first matching command; an event
-                    // with no match is dropped. The dictionary is read here without the lock.
-                    invokers.FirstOrDefault(invoker => invoker.Value.GetTransactionId() == importEvent.Txnid).Value?.OnEvent(importEvent);
+                    // with no match is dropped. The dictionary is read here under the lock.
+                    CommandInvoker target;
+                    lock (locker)
+                    {
+                        target = invokers.FirstOrDefault(invoker => invoker.Value.GetTransactionId() == importEvent.Txnid).Value;
+                    }
+                    target?.OnEvent(importEvent);
                 });
                 // Set only after connect, subscribe and listen all succeed; on an exception the
                 // flag stays false and a later call tries again.
