@@ -44,8 +44,8 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
             try
             {
                 var allExistingViews = api.GetViews();
-                // Can be null when the default view has no "Quantity" column; a null is then
-                // inserted as the second column.
+                // Can be null when the default view has no "Quantity" column; the view is then
+                // built without it.
                 var quantityColumn = api.GetDefaultBomView().Columns.FirstOrDefault(property => property.Name.Equals("Quantity"))
                     as ViewColumn;
 
@@ -124,7 +124,7 @@ namespace SelsaRix.UploaderWcfServiceLibrary.Session
                             // Adds Quantity just before the second catalog column is appended,
                             // making it column two. A catalog with only one column gets no
                             // Quantity column.
-                            if (viewColumns.Count == 1)
+                            if (viewColumns.Count == 1 && quantityColumn != null)
                             {
                                 viewColumns.Add(quantityColumn);
                             }
