@@ -134,7 +134,12 @@ namespace SelsaRix.UploaderWcfServiceLibrary
             OnStateChanged?.Invoke(file, state);
 
             // also take into account that processed copy can be with other state
-            foreach (var f in _queue.Where(f => f.Id != file.Id && string.Equals(f.FilePath, file.FilePath) && string.Equals(f.ProjectName, file.ProjectName)))
+            List<Db.UploadFile> copies;
+            lock (_queue)
+            {
+                copies = _queue.Where(f => f.Id != file.Id && string.Equals(f.FilePath, file.FilePath) && string.Equals(f.ProjectName, file.ProjectName)).ToList();
+            }
+            foreach (var f in copies)
             {
                 if (f.Status != state)
                 {
