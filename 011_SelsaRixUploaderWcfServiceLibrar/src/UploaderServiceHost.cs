@@ -19,7 +19,8 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                 metadataBehavior = new ServiceMetadataBehavior();
             metadataBehavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
             metadataBehavior.HttpGetEnabled = false;
-            this.Description.Behaviors.Add(metadataBehavior);
+            if (!this.Description.Behaviors.Contains(typeof(ServiceMetadataBehavior)))
+                this.Description.Behaviors.Add(metadataBehavior);
             AddServiceEndpoint(ServiceMetadataBehavior.MexContractName, MetadataExchangeBindings.CreateMexNamedPipeBinding(), "mex");
 
             UploaderService.Init();
