@@ -1,39 +1,35 @@
 using System.Data.Common;
 using System.Data.Entity;
-using System.Data.Entity.Core.Common;
-using System.Data.SQLite;
-using System.Data.SQLite.EF6;
-using System.Data.Entity.Infrastructure;
 
 namespace SelsaRix.UploaderWcfServiceLibrary.Db
 {
-    /// <summary>
-    /// Lets Entity Framework create SQLite connections from a bare connection string.
-    /// </summary>
-    public class SQLiteConnectionFactory : IDbConnectionFactory
+    public class UploaderDbContext : DbContext
     {
-        public DbConnection CreateConnection(string nameOrConnectionString)
-        {
-            return new SQLiteConnection(nameOrConnectionString);
-        }
-    }
+        public DbSet<UploadFile> UploadFiles { get; set; }
 
-    /// <summary>
-    /// Registers SQLite as the Entity Framework provider, under both invariant names, so that
-    /// contexts can resolve it.
-    /// </summary>
-    class SQLiteDbConfiguration : DbConfiguration
-    {
-        public SQLiteDbConfiguration()
+        /// <summary>
+        /// The static constructor registers the initializer before any instance of this context
+        /// type is used.
+        /// </summary>
+        static UploaderDbContext()
         {
-            SetDefaultConnectionFactory(new SQLiteConnectionFactory());
-            SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
-            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
-            // Provider services are fetched from the EF6 provider factory but registered under the
-            // plain "System.Data.SQLite" name, the invariant name carried by the SQLite
-            // connections created here.
-            SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
-            SetProviderFactoryResolver(new SQLiteProviderFactoryResolver());
+            Database.SetInitializer(new UploaderDbInitializer());
+        }
+
+        public UploaderDbContext() : base() 
+        {
+        }
+
+        public UploaderDbContext(string nameOrConnectionString) : base(nameOrConnectionString)
+        {
+        }
+
+        /// <summary>
+        /// When contextOwnsConnection is false, the caller stays responsible for closing and
+        /// disposing the connection.
+        /// </summary>
+        public UploaderDbContext(DbConnection existingConnection, bool contextOwnsConnection) : base(existingConnection, contextOwnsConnection)
+        {
         }
     }
 }
