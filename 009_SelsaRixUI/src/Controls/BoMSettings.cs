@@ -167,7 +167,7 @@ namespace SelsaRix.UI.Controls
             // must not start a second SSO sign-in. Every exit path below clears the flag.
             if (Configuration.SSOSignIn && ssoLoginInProgress)
                 return false;
-            if (Configuration.SSOSignIn && !ssoLoginInProgress)
+            if (Configuration.SSOSignIn)
             {
                 ssoLoginInProgress = true;
                 // A separate service instance is used, so the current Api is replaced only once
