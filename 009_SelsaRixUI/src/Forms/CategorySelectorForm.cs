@@ -62,7 +62,8 @@ namespace SelsaRix.UI.Forms
                 // Reassigning DataSource refreshes the list and clears the editing combobox's
                 // selection, so the previous item is read first and restored afterwards.
                 var column = dataGridView1.Columns[e.ColumnIndex] as DataGridViewComboBoxColumn;
-                column.DataSource = GetCatalogs();
+                // A failed catalog call keeps the list already shown, so the cells keep their names.
+                column.DataSource = GetCatalogs() ?? column.DataSource;
                 if (current != null) { current.SelectedItem = editId; }
 
             }
@@ -155,7 +156,7 @@ namespace SelsaRix.UI.Forms
             catalogColumn.ValueType = typeof(NameValuePair<string>);
             catalogColumn.DisplayMember = "Name";
             catalogColumn.ValueMember = "Value";
-            catalogColumn.DataSource = GetCatalogs() ?? new List<NameValuePair<string>>();
+            catalogColumn.DataSource = GetCatalogs() ?? catalogColumn.DataSource ?? new List<NameValuePair<string>>();
             catalogColumn.DisplayStyle = DataGridViewComboBoxDisplayStyle.DropDownButton;
             catalogColumn.DefaultCellStyle = new DataGridViewCellStyle { ForeColor = System.Drawing.Color.Black, BackColor = System.Drawing.Color.White };
 

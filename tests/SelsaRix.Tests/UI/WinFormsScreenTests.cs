@@ -132,6 +132,9 @@ namespace SelsaRix.Tests.UI
                 // Painting the rows draws each value and its catalog's name with the grid's cell style.
                 var grid = Find<DataGridView>(form, "dataGridView1");
                 grid.DrawToBitmap(new Bitmap(grid.Width, grid.Height), grid.ClientRectangle);
+                // A catalog cell clicked while the catalog call fails keeps the catalogs already shown.
+                api.BaseURL = "http://localhost:1/";
+                typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(1, 0) });
                 Find<Button>(form, "btnSaveCategories").PerformClick();
             };
 
