@@ -1516,8 +1516,8 @@ namespace SelsaRix.Importer
       /// Uploads derived files through the local named-pipe uploader service. Thumbnails go to
       /// SelsaRix storage, and other files go to the configured cloud in a separate request with a
       /// new request id. Row metadata is written before the upload starts, so hashes are stored
-      /// even if the pipe call then fails. Any failure is logged and returns false rather than
-      /// throwing.
+      /// even if the pipe call then fails. Any failure is logged and thrown on, so the caller can
+      /// try the REST route instead.
       /// </summary>
       protected virtual bool ImportFiles(List<BoMReferences> bomReferences, SelsaRixDocument importedBoM)
       {
@@ -1631,7 +1631,7 @@ namespace SelsaRix.Importer
          catch (Exception exception)
          {
             Log.Warn(exception, "Cannot connect to SelsaRix background service");
-            return false;
+            throw;
          }
          finally
          {
@@ -1663,8 +1663,7 @@ namespace SelsaRix.Importer
       /// <summary>
       /// Raises the static DerivedFileExportInProgress flag for the duration of the upload and
       /// always clears it afterwards. The REST fallback is only tried for the Altium and Inventor
-      /// configurations, and only when a port can be read. Because ImportFiles catches its own
-      /// exceptions, the fallback runs only for exceptions that escape ImportFiles itself.
+      /// configurations, and only when a port can be read.
       /// </summary>
       private void ImportFilesHelper(List<BoMReferences> bomReferences, SelsaRixDocument importedBoM)
       {
