@@ -412,9 +412,10 @@ namespace SelsaRix.UploaderWcfServiceLibrary
                 }
 
                 // Chunk size is read from the name of the first extensionless file in the common
-                // application data SelsaRix folder; a missing or non-numeric name falls back to
-                // 100.
-                if(!Int32.TryParse(new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelsaRix")).GetFiles().Where(uploaderFile => string.IsNullOrEmpty(uploaderFile.Extension)).FirstOrDefault()?.Name, out int chunkSize))
+                // application data SelsaRix folder; a missing folder, or a missing or non-numeric
+                // name, falls back to 100.
+                var chunkSizeFolder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelsaRix"));
+                if(!Int32.TryParse(chunkSizeFolder.Exists ? chunkSizeFolder.GetFiles().Where(uploaderFile => string.IsNullOrEmpty(uploaderFile.Extension)).FirstOrDefault()?.Name : null, out int chunkSize))
                 {
                     chunkSize = 100;
                 }
