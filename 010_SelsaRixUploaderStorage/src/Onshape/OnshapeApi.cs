@@ -57,7 +57,18 @@ namespace SelsaRix.UploaderStorage.Onshape
         {
             RestRequest request = base.InitRequest(DOCUMENTS_ENDPOINT, RestSharp.Method.POST);
             request.RequestFormat = DataFormat.Json;
-            request.AddBody(new { name });
+            var body = new Dictionary<string, object> { { "name", name }, { "isPublic", isPublic } };
+            if (OnshapeOwnerType.Undefined != owner)
+            {
+                body.Add("ownerType", (int)owner);
+            }
+
+            if (tags != null)
+            {
+                body.Add("tags", tags);
+            }
+
+            request.AddBody(body);
             return base.ExecuteRequest<OnshapeDocument>(request);
         }
 
