@@ -645,8 +645,8 @@ namespace GalroZo.Source_Code
         }
 
         /// <summary>
-        /// Any exception during open counts as not connected. On success the connection is left
-        /// open and is never closed here.
+        /// Any exception during open counts as not connected. On success the connection is closed
+        /// again, as the check only needs it to open.
         /// </summary>
         private bool DbLibCheckConnection(EDP.IDatabaseLibDocument dbLib)
         {
@@ -659,6 +659,7 @@ namespace GalroZo.Source_Code
                 dbConn = new OleDbConnection(connectString);
                 dbConn.Open();
                 connected = true;
+                dbConn.Close();
             }
             catch
             {
