@@ -62,8 +62,7 @@ namespace SelsaRix.UI.Forms
                 // Reassigning DataSource refreshes the list and clears the editing combobox's
                 // selection, so the previous item is read first and restored afterwards.
                 var column = dataGridView1.Columns[e.ColumnIndex] as DataGridViewComboBoxColumn;
-                // A failed catalog call keeps the list already shown, so the cells keep their names.
-                column.DataSource = GetCatalogs() ?? column.DataSource;
+                column.DataSource = GetCatalogs();
                 if (current != null) { current.SelectedItem = editId; }
 
             }
@@ -156,7 +155,7 @@ namespace SelsaRix.UI.Forms
             catalogColumn.ValueType = typeof(NameValuePair<string>);
             catalogColumn.DisplayMember = "Name";
             catalogColumn.ValueMember = "Value";
-            catalogColumn.DataSource = GetCatalogs() ?? catalogColumn.DataSource ?? new List<NameValuePair<string>>();
+            catalogColumn.DataSource = GetCatalogs() ?? new List<NameValuePair<string>>();
             catalogColumn.DisplayStyle = DataGridViewComboBoxDisplayStyle.DropDownButton;
             catalogColumn.DefaultCellStyle = new DataGridViewCellStyle { ForeColor = System.Drawing.Color.Black, BackColor = System.Drawing.Color.White };
 
@@ -269,12 +268,14 @@ namespace SelsaRix.UI.Forms
             }
             catch (APIException)
             {
-                catalogs = null;
+                // A failed call keeps the catalogs already shown, so the cells keep their names.
+                return catalogColumn.DataSource as List<NameValuePair<string>>;
             }
 
             if (catalogs == null || catalogs.Count == 0) { return null; }
             // Only catalogs whose Permission equals ADMIN_PERMISSIONS are offered, sorted by name.
-            // Returns null rather than an empty list when the call fails or there are no catalogs.
+            // Returns null rather than an empty list when there are no catalogs, or when the call
+            // fails before any were shown.
             return catalogs.Where(c => c.Permission == ADMIN_PERMISSIONS).Select(c => new NameValuePair<string>(c.Name, c.Id)).OrderBy(c => c.Name).ToList();
         }
 
